@@ -1,0 +1,95 @@
+using System;
+using UnityEngine;
+
+
+[Serializable]
+public class scriptLineCollider : scriptSpellTargetingCollider
+{
+	public Transform[] spellEffects;
+
+	private Action<GameObject[], Vector3[]> hitCallback;
+
+	private bool ended;
+
+	private ParticleSystem theParticles;
+
+	public scriptLineCollider()
+	{
+	}
+
+	public override void Init(Type spellEffect, Action<GameObject[], Vector3[]> cbFunc)
+	{
+		SpellEffect[] array;
+		int num7;
+		array = Spell.SpellTypes();
+		num7 = 0;
+		while (num7 < array.Length && !object.Equals(array[num7].GetType(), spellEffect))
+		{
+			num7++;
+		}
+		if (num7 < array.Length)
+		{
+			Transform effect;
+			effect = (Transform)UnityEngine.Object.Instantiate((UnityEngine.Object)spellEffects[num7], spellEffects[num7].position, spellEffects[num7].rotation);
+			effect.SetParent(this.transform, false);
+			theParticles = effect.GetComponent<ParticleSystem>();
+			if ((bool)theParticles)
+			{
+				theParticles.Clear();
+				theParticles.Simulate(0.0001f, false, true);
+				theParticles.Play();
+			}
+		}
+		hitCallback = cbFunc;
+	}
+
+	public override void FixedUpdate()
+	{
+		if (!ended)
+		{
+			transform.position += 15f * transform.forward * Time.deltaTime;
+			GameObject target;
+			target = getTarget();
+			if ((bool)target)
+			{
+				this.EndMe();
+				hitCallback(new GameObject[1]
+				{
+					target
+				}, new Vector3[1]
+				{
+					target.transform.position - transform.forward
+				});
+			}
+		}
+		else if ((bool)theParticles)
+		{
+			if (theParticles.particleCount == 0)
+			{
+				UnityEngine.Object.Destroy(gameObject);
+			}
+		}
+		else
+		{
+			UnityEngine.Object.Destroy(gameObject);
+		}
+	}
+
+	private void EndMe()
+	{
+		ended = true;
+		if ((bool)theParticles)
+		{
+			theParticles.Stop();
+		}
+	}
+
+	protected override void OutOfBounds()
+	{
+		this.EndMe();
+		hitCallback(new GameObject[0], new Vector3[1]
+		{
+			new Vector3(Mathf.Round(this.transform.position.x), 0f, Mathf.Round(this.transform.position.z)) - this.transform.forward
+		});
+	}
+}

@@ -1,0 +1,50 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityScript.Lang;
+
+
+[Serializable]
+public class scriptLoadingScreen : MonoBehaviour
+{
+	public Text loadingText;
+
+	public Texture2D loadedBarFill;
+
+	private Slider loadingSlider;
+
+	private float totalLoaded;
+
+	public scriptLoadingScreen()
+	{
+	}
+
+	public virtual void Start()
+	{
+		Transform val;
+		val = transform.Find("Slider");
+		if ((bool)val)
+		{
+			loadingSlider = val.GetComponent<Slider>();
+		}
+	}
+
+	public virtual void Update()
+	{
+		if ((bool)loadingText && (bool)loadingSlider)
+		{
+			loadingSlider.value = totalLoaded;
+			loadingText.text = "Loading: " + UnityBuiltins.parseInt(totalLoaded) + "%";
+		}
+	}
+
+	public virtual void setLoaded(float newLoaded)
+	{
+		totalLoaded = newLoaded;
+	}
+
+	public virtual void addLoaded(float newLoaded)
+	{
+		totalLoaded += newLoaded;
+	}
+}

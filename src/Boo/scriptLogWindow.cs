@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+
+[Serializable]
+public class scriptLogWindow : MonoBehaviour
+{
+	public RectTransform textSample;
+
+	public float fadeOutDelay;
+
+	public float fadeOutTime;
+
+	private Scrollbar scrollbar;
+
+	private CanvasGroup scrollbarGroup;
+
+	private List<Transform> LogList;
+
+	private Image myImage;
+
+	private float fadeOutTimer;
+
+	private float originalAlpha;
+
+	private float originalScrollAlpha;
+
+	public scriptLogWindow()
+	{
+		fadeOutDelay = 5f;
+		fadeOutTime = 3f;
+		LogList = new List<Transform>();
+	}
+
+	public virtual void Start()
+	{
+		Transform val;
+		myImage = transform.GetComponent<Image>();
+		originalAlpha = myImage.color.a;
+		val = transform.Find("LogScrollbar");
+		if ((bool)val)
+		{
+			scrollbar = val.GetComponent<Scrollbar>();
+			scrollbarGroup = val.GetComponent<CanvasGroup>();
+			originalScrollAlpha = scrollbarGroup.alpha;
+		}
+		this.Revive();
+	}
+
+	public virtual void Update()
+	{
+		Color color;
+		if (Input.GetAxis("ScrollLogWindow") != 0)
+		{
+			scrollbar.value += Input.GetAxis("ScrollLogWindow") * Time.deltaTime;
+			this.Revive();
+		}
+		else if (!(fadeOutTimer <= 0))
+		{
+			fadeOutTimer = Mathf.Max(0, fadeOutTimer - Time.deltaTime);
+		}
+		if ((bool)myImage)
+		{
+			color = myImage.color;
+			color.a = originalAlpha * Mathf.Min(1, fadeOutTimer / fadeOutTime);
+			myImage.color = color;
+		}
+		if ((bool)scrollbarGroup)
+		{
+			scrollbarGroup.alpha = originalScrollAlpha * Mathf.Min(1, fadeOutTimer / fadeOutTime);
+		}
+	}
+
+	public virtual void AddLog(string newStr)
+	{
+		if (LogList.Count > 40)
+		{
+			UnityEngine.Object.Destroy(LogList[0].gameObject);
+			LogList.RemoveAt(0);
+		}
+		RectTransform val;
+		val = (RectTransform)UnityEngine.Object.Instantiate((UnityEngine.Object)textSample, textSample.position, textSample.rotation);
+		val.SetParent(textSample.parent);
+		val.localScale = Vector3.one;
+		val.gameObject.SetActive(true);
+		val.GetComponent<Text>().text = newStr;
+		LogList.Add(val);
+	}
+
+	public virtual void Revive()
+	{
+		scriptFadeLog val2;
+		fadeOutTimer = fadeOutDelay + fadeOutTime;
+		foreach (Transform val in LogList)
+		{
+			val2 = val.GetComponent<scriptFadeLog>();
+			if ((bool)val2)
+			{
+				val2.Revive();
+			}
+		}
+	}
+}

@@ -1,0 +1,15 @@
+using System;
+
+[Serializable]
+public class SpellFatigue : SpellDamage
+{
+	public override string NAME() => "Energy Damage";
+
+	protected override int DealDamage(int strength, UnityEngine.GameObject target)
+	{
+		scriptWizard wizard = target.GetComponent<scriptWizard>();
+		return !(bool)wizard ? strength : wizard.AdjustEnergy((int)(DamageFactor() * (float)(-strength)));
+	}
+
+	protected override float DamageFactor() => base.DamageFactor() * 5f;
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class SpellPhysical : SpellDamage
+{
+	public override string NAME() => "Physical Damage";
+}

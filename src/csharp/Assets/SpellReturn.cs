@@ -1,0 +1,31 @@
+using System;
+using Boo.Lang;
+using Boo.Lang.Runtime;
+using UnityEngine;
+
+[Serializable]
+public class SpellReturn : SpellEffect
+{
+	public override string NAME() => "Return";
+
+	public override string Affect(int strength, GameObject target, ICallable cbFunc, int duration)
+	{
+		PlayParticleEffect(target.transform, false);
+		scriptPlayerController playerController = target.GetComponent<scriptPlayerController>();
+		if ((bool)playerController)
+		{
+			playerController.UsedReturnSpell();
+		}
+		else
+		{
+			cbFunc.Call(new object[0]);
+		}
+		scriptCharacter character = target.GetComponent<scriptCharacter>();
+		bool isPlayer = false;
+		if ((bool)character)
+		{
+			isPlayer = character.getName() == "You";
+		}
+		return ((!isPlayer) ? RuntimeServices.op_Addition(character.getName(), " is") : "You are") + " returning to town.";
+	}
+}

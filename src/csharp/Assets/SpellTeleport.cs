@@ -1,0 +1,24 @@
+using System;
+using Boo.Lang;
+using Boo.Lang.Runtime;
+using UnityEngine;
+
+[Serializable]
+public class SpellTeleport : SpellEffect
+{
+	public override string NAME() => "Teleport";
+
+	public override string Affect(int strength, GameObject target, ICallable cbFunc, int duration)
+	{
+		PlayParticleEffect(target.transform, false);
+		PlayParticleEffect(target.transform);
+		scriptActiveObject activeObject = target.GetComponent<scriptActiveObject>();
+		if ((bool)activeObject)
+		{
+			activeObject.TeleportRandom(strength * 10);
+		}
+		scriptCharacter character = target.GetComponent<scriptCharacter>();
+		cbFunc.Call(new object[0]);
+		return RuntimeServices.op_Addition(!(bool)character ? RuntimeServices.op_Addition(target.name, " has") : character.getNameProgressive(), " teleported");
+	}
+}
