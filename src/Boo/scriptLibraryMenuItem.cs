@@ -13,7 +13,7 @@ public class scriptLibraryMenuItem : scriptMenuItem
 	{
 	}
 
-	public override void SetSpellName(string spell)
+	public virtual void SetSpellName(string spell)
 	{
 		myName = spell;
 	}
@@ -23,7 +23,7 @@ public class scriptLibraryMenuItem : scriptMenuItem
 		this.menu.SetLibraryDetailText(myName);
 	}
 
-	public override void Identify()
+	public virtual void Identify()
 	{
 		List<string> list;
 		List<Action> list2;

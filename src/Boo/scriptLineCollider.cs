@@ -7,7 +7,7 @@ public class scriptLineCollider : scriptSpellTargetingCollider
 {
 	public Transform[] spellEffects;
 
-	private Action<GameObject[], Vector3[]> hitCallback;
+	private TargetingFunc hitCallback;
 
 	private bool ended;
 
@@ -17,7 +17,7 @@ public class scriptLineCollider : scriptSpellTargetingCollider
 	{
 	}
 
-	public override void Init(Type spellEffect, Action<GameObject[], Vector3[]> cbFunc)
+	public virtual void Init(Type spellEffect, TargetingFunc cbFunc)
 	{
 		SpellEffect[] array;
 		int num7;
@@ -43,7 +43,7 @@ public class scriptLineCollider : scriptSpellTargetingCollider
 		hitCallback = cbFunc;
 	}
 
-	public override void FixedUpdate()
+	public virtual void FixedUpdate()
 	{
 		if (!ended)
 		{

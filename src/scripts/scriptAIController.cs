@@ -146,7 +146,7 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// Tries to find the player game object, if one exists.
-	override protected void FindPlayer() {
+	virtual protected void FindPlayer() {
 		if(player) {
 			return;
 		}
@@ -161,12 +161,12 @@ public class scriptAIController : scriptCharacterController {
 		hasDecidedEarly = false;
 	}
 
-	override public scriptActiveObject getMyEnemy() 
+	virtual public scriptActiveObject getMyEnemy() 
 	{
 		return myEnemy;
 	}
 
-	override protected void setWanderTarget(Vector3 position) {
+	virtual protected void setWanderTarget(Vector3 position) {
 		if(wanderTarget != position) {
 			wanderTarget = position;
 			updatePath = true;
@@ -179,7 +179,7 @@ public class scriptAIController : scriptCharacterController {
 	// Deciding		if(not my turn)			The enemy has already acted.
 	// InteractWithE.if(enemyExists)		InteractWithEnemy();
 	// Actions w/out -- if(no visible enemy)ActNatural();
-	override protected StepStage MakeAIDecision() {
+	virtual protected StepStage MakeAIDecision() {
 		wanderTargetTries = 0;
 		FindPlayer();
 			if(player != null && player.getPending() == StepStage.Deciding) 
@@ -207,7 +207,7 @@ public class scriptAIController : scriptCharacterController {
 		return stage;
 	}
 
-	override protected void FindMyEnemy() {
+	virtual protected void FindMyEnemy() {
 		switch(attackTarget) {
 		case DesiredEnemy.Player:
 			if(player == null) myEnemy = null; else if(player.transform.tag == "Player") myEnemy = player;
@@ -241,7 +241,7 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// Returns whether a point is within LoS and within LoSDistance.
-	public override bool CanSee(Vector3 position) {
+	public virtual bool CanSee(Vector3 position) {
 		if(!levelCreator) {
 			RaycastHit hit;
 			return !Physics.Linecast(position, transform.position, out hit, 1<<LayerMask.NameToLayer("Wall"));
@@ -314,7 +314,7 @@ public class scriptAIController : scriptCharacterController {
 	// offensive, chases the enemy if we have offensive spells.
 	//
 	// If no viable spells are found and the list is empty, run away.
-	protected override StepStage InteractWithEnemy() {
+	protected virtual StepStage InteractWithEnemy() {
 		ChangeMindset();
 		List<AIMindset> mindsets = new List<AIMindset>(stage.Mindsets);
 		while(true) {
@@ -359,7 +359,7 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// Chooses a stage of defensiveness for the enemy based on their health.
-	override protected void ChangeMindset() {
+	virtual protected void ChangeMindset() {
 		stage = null;
 		foreach(DefensivenessStage testStage in stagesOfDefensiveness) {
 			if(characterness.getHealth() > testStage.HealthThreshold * characterness.maxHealth) {
@@ -374,18 +374,18 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// Move toward target `enemyPos`. If within range, attack.
-	override protected StepStage ChaseEnemy() {
+	virtual protected StepStage ChaseEnemy() {
 		if(isInRange(enemyPos)) {
 			Attack();
 			return StepStage.Casting;
 		}
-		if(isAdjacentTo(enemyPos)) return StepStage.Waiting;
+		if(isAdjacentTo(enemyPos)) return StepStage.None;
 		MoveToward();
 		return StepStage.Moving;
 	}
 
 	// Determines spells which can hit the selected position
-	override protected void DetermineViableSpells(Vector3 position) {
+	virtual protected void DetermineViableSpells(Vector3 position) {
 		System.Type[] validSpellTypes = null;
 		switch(mindset) {
 		case AIMindset.Offensive:
@@ -403,18 +403,18 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// Returns whether any viable spells can hit the desired position.
-	override protected bool isInRange(Vector3 position) {
+	virtual protected bool isInRange(Vector3 position) {
 		DetermineViableSpells(position);
 		return viableSpells.Count > 0;
 	}
 
 	// returns whether two positions are 'adjacent'
-	override protected bool isAdjacentTo(Vector3 position) {
+	virtual protected bool isAdjacentTo(Vector3 position) {
 		return (position - transform.position).magnitude == 1;
 	}
 
 	// Chooses a viable spell to cast, which includes desirability and targeting.
-	override protected void Attack() {
+	virtual protected void Attack() {
 		Vector3 vector = enemyPos - transform.position;
 		ao.setFacing(new Vector2(vector.x, vector.z));
 		if(wizardness) {
@@ -423,13 +423,13 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// Returns a list of spells which hit at a position.
-	public override List<Spell> getSpellsThatWouldHit(Vector3 position) {
+	public virtual List<Spell> getSpellsThatWouldHit(Vector3 position) {
 		getSpellsThatWouldHit(position, new Type[0]);
 		return null;
 	}
 
 	// Returns a list of spells which hit at a position and are permitted by -validSpellTypes-.
-	public override List<Spell> getSpellsThatWouldHit(Vector3 position, Type[] validSpellTypes) {
+	public virtual List<Spell> getSpellsThatWouldHit(Vector3 position, Type[] validSpellTypes) {
 		List<System.Type> validTypes = new List<System.Type>(validSpellTypes);
 		List<Spell> spells = new List<Spell>();
 		if(mindset == AIMindset.Offensive) hasOffensiveOptions = false;
@@ -459,7 +459,7 @@ public class scriptAIController : scriptCharacterController {
 
 
 	// Picks random viable spells and tries to cast them until one succeeds or none are left.
-	public override void PickASpell() {
+	public virtual void PickASpell() {
 		if(viableSpells.Count == 0) return;
 		Spell spell = null;
 		while(true) {
@@ -472,7 +472,7 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// Attempts to cast a given spell
-	override protected bool TryToCastSpell(Spell spell) {
+	virtual protected bool TryToCastSpell(Spell spell) {
 		bool success = wizardness.CastSpell(spell, true);
 		if(success) {
 			if(!spell.isSpecialCase()) scriptPlayer.AddToSeenSpells(spell);
@@ -481,7 +481,7 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// When we have a path to find, finds the path.
-	override protected void FindPathIfNecessary() {
+	virtual protected void FindPathIfNecessary() {
 		if(updatePath && pf) pf.FindPathTo(wanderTarget);
 		updatePath = false;
 	}
@@ -491,7 +491,7 @@ public class scriptAIController : scriptCharacterController {
 	// If the path cannot be found, GiveUpMovingToward();
 	// Else moves toward the next path node.
 	// Without pathfinding, picks a random open direction, preferring those toward the target.
-	override protected void MoveToward() {
+	virtual protected void MoveToward() {
 		if(pf && levelCreator.dontGenerate != true) {
 			while(true) {
 				FindPathIfNecessary();
@@ -538,20 +538,20 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// Picks a new target and stops moving.
-	override protected void GiveUpMovingToward() {
+	virtual protected void GiveUpMovingToward() {
 		WanderSomewhereElse();
 		ao.setVelocity(Vector2.zero);
 		return;
 	}
 
 	// move AWAY
-	override protected StepStage RunAway() {
+	virtual protected StepStage RunAway() {
 		if(wanderTarget == enemyPos) WanderSomewhereElse();
 		return ActNatural();
 	}
 
 	// Moves to pathfinding target if not within range. Else, sets a new target.
-	override protected StepStage ActNatural() {
+	virtual protected StepStage ActNatural() {
 		if(Vector3.Distance(wanderTarget, transform.position) < 0.1f) {
 			WanderSomewhereElse();
 		}
@@ -560,7 +560,7 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// Sets the next target for pathfinding.
-	override protected void WanderSomewhereElse() {
+	virtual protected void WanderSomewhereElse() {
 		if(levelCreator) {
 			if(levelCreator.dontGenerate != true) {
 				if(lookingForDoor) 
@@ -572,7 +572,7 @@ public class scriptAIController : scriptCharacterController {
 		}
 	}
 	// When we've determined we have a single target spell which hits our target, don't show UI and just select that immediately.
-	override public void SingleTarget() {
+	virtual public void SingleTarget() {
 		if(mindset == AIMindset.Defensive && wizardness) {
 			wizardness.AfterSelectCallback(new GameObject[] {transform.gameObject}, new Vector3[] {transform.position});
 			return;
@@ -587,7 +587,7 @@ public class scriptAIController : scriptCharacterController {
 		}
 	}
 	// When our spell is area needing, do the setup and select targets.
-	override public IEnumerator AreaTarget() {
+	virtual public IEnumerator AreaTarget() {
 		if(mindset == AIMindset.Defensive) areaReticleScript.transform.position = transform.position;
 		else if(myEnemy) areaReticleScript.transform.position = enemyPos;
 		areaReticleScript.gameObject.active = true;
@@ -608,7 +608,7 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// Manages the death animation. Darkens and fades the sprites, and emits particles from the body.
-	override protected void PlayDeathFX() {
+	virtual protected void PlayDeathFX() {
 		StartCoroutine(DarkenSprites());
 		if(dieFX) {
 			Transform eAnchor = transform.Find("ParticleEffectAnchor");
@@ -619,7 +619,7 @@ public class scriptAIController : scriptCharacterController {
 	}
 
 	// Darkens the sprite before dissolving it out of the game.
-	override protected IEnumerator DarkenSprites() {
+	virtual protected IEnumerator DarkenSprites() {
 		float timeOfDeath = Time.time;
 		SpriteRenderer[] sprites = GetComponentsInChildren<SpriteRenderer>();
 		while(Time.time - timeOfDeath < 1) {

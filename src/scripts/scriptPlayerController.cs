@@ -34,7 +34,7 @@ public class scriptPlayerController : scriptCharacterController
         staticVars = GetComponent<scriptPlayer>();
     }
 
-    public override void Update()
+    public virtual void Update()
     {
         var state = stepper.getGameState();
         switch(state) {
@@ -69,12 +69,12 @@ public class scriptPlayerController : scriptCharacterController
         closestEnemyDistance = 2 * tooClose;
     }
 
-    public override void EnemyHere(Vector3 pos)
+    public virtual void EnemyHere(Vector3 pos)
     {
         closestEnemyDistance = Mathf.Min(closestEnemyDistance, Vector3.Distance(transform.position, pos));
     }
 
-    protected override StepStage DetectInput()
+    protected virtual StepStage DetectInput()
     {
         if(DetectExit()) return StepStage.Deciding;
         StepStage input = StepStage.Deciding;
@@ -86,7 +86,7 @@ public class scriptPlayerController : scriptCharacterController
         return input;
     }
 
-    protected override StepStage DetectMovement()
+    protected virtual StepStage DetectMovement()
     {
         bool didMove = false;
         Vector2 move = new Vector2();
@@ -111,17 +111,17 @@ public class scriptPlayerController : scriptCharacterController
                 }
                 else ao.setFacing(move);
             }
-            if(!didMove && stand && speedUp) return StepStage.Waiting; 
+            if(!didMove && stand && speedUp) return StepStage.None; 
         }
-        return didMove? StepStage.Executing: StepStage.Deciding;
+        return didMove? StepStage.Moving: StepStage.Deciding;
     }
 
-    protected override StepStage DetectSpellCast()
+    protected virtual StepStage DetectSpellCast()
     {
-        return (wizardness && Input.GetButtonUp("CastSpell") && wizardness.CastSpell())? StepStage.Set: StepStage.Deciding;  
+        return (wizardness && Input.GetButtonUp("CastSpell") && wizardness.CastSpell())? StepStage.PlayerCasting: StepStage.Deciding;  
     }
 
-    protected override void DetectMenu() 
+    protected virtual void DetectMenu() 
     {
         if(!menu.anyPopups()) {
             var pending = ao.getPending();
@@ -159,7 +159,7 @@ public class scriptPlayerController : scriptCharacterController
         if(Input.GetAxisRaw("AdvanceMenu") == 0 && axisStopper) axisStopper = false; 
     }
 
-    protected override bool DetectExit()
+    protected virtual bool DetectExit()
     {
         if(onExit) {
             menu.SummonPopup("Would you like to advance to the next level?", new string[]{"No", "Yes"}, 
@@ -171,12 +171,12 @@ public class scriptPlayerController : scriptCharacterController
         return false;
     }
 
-    public override void OnExit()
+    public virtual void OnExit()
     {
         onExit = true;  
     }
 
-    protected override void LoadMenu(MenuPage page)
+    protected virtual void LoadMenu(MenuPage page)
     {
         var state = stepper.getGameState();
         switch(state) {
@@ -193,29 +193,29 @@ public class scriptPlayerController : scriptCharacterController
         }
     }
 
-    public override void ContinueFromMenu()
+    public virtual void ContinueFromMenu()
     {
         if(stepper.getGameState() == GameState.InMenu) stepper.setGameStatePlaying();
     }
 
-    public override void UpdateHealth(int health)
+    public virtual void UpdateHealth(int health)
     {
         staticVars.SetHealth(health);
         if(menu) menu.UpdateHealth(health); 
     }
 
-    public override void UpdateMaxHealth(int health)
+    public virtual void UpdateMaxHealth(int health)
     {
         if(menu) menu.UpdateMaxHealth(health);
     }
 
-    public override void UpdateEnergy(int energy)
+    public virtual void UpdateEnergy(int energy)
     {
         staticVars.SetEnergy(energy);
         menu.UpdateEnergy(energy);
     }
 
-    public override void UpdateMaxEnergy(int energy)
+    public virtual void UpdateMaxEnergy(int energy)
     {
         menu.UpdateMaxEnergy(energy);
     }
@@ -232,12 +232,12 @@ public class scriptPlayerController : scriptCharacterController
         if(losFeelers) losFeelers.CheckVision(); 
     }
 
-    public override void UsedReturnSpell()
+    public virtual void UsedReturnSpell()
     {
         StartCoroutine(BeginTownTransition());
     }
 
-    public override IEnumerator BeginTownTransition()
+    public virtual IEnumerator BeginTownTransition()
     {
         yield return new WaitForSeconds(1f);
         Application.LoadLevel("Town");

@@ -8,7 +8,7 @@ public class scriptShopMenuItem : scriptMenuItem {
 	private bool highlighted = false;
 	public scriptTownMenu shopMenu;
 	
-	public override void setItem(InventoryItem itm) {
+	public virtual void setItem(InventoryItem itm) {
 		item = itm;
 	}
 	
@@ -20,11 +20,11 @@ public class scriptShopMenuItem : scriptMenuItem {
 		}
 	}
 	
-	public override string getName() {
+	public virtual string getName() {
 		return transform.Find("ItemName").GetComponent<Text>().text;
 	}
 
-	public override void Select() {
+	public virtual void Select() {
 		highlighted = !highlighted;
 		
 		if(highlighted)
@@ -35,15 +35,15 @@ public class scriptShopMenuItem : scriptMenuItem {
 		GetAnimator().SetBool("isMultiSelected", highlighted);
 	}
 	
-	public override void Sell() {
+	public virtual void Sell() {
 		shopMenu.SellItems(myIndex);
 	}
 	
-	public override void Buy() {
+	public virtual void Buy() {
 		shopMenu.BuyItem(item);
 	}
 
-	public override void Update() {
+	public virtual void Update() {
 		//If we're in Shopping, check inputs
 		if(gameObject.active && (GetEventSystem().currentSelectedGameObject == gameObject)) {
 			if(Input.GetButtonDown("Submit")) {

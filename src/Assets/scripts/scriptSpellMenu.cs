@@ -13,39 +13,39 @@ public class scriptSpellMenuItem : scriptMenuItem {
 		menu.SetSpellDetailText(myIndex, isInMemory);
 	}
 	
-	public override void setVars(int ind, bool isInMem) {
+	public virtual void setVars(int ind, bool isInMem) {
 		myIndex = ind;
 		isInMemory = isInMem;
 	}
 	
-	public override void setAsEquipped() {
+	public virtual void setAsEquipped() {
 		EquippedIcon.gameObject.SetActive(true);
 		HideEquip();
 	}
 	
-	public override string getName() {
+	public virtual string getName() {
 		return transform.Find("SpellName").GetComponent<Text>().text;
 	}
 	
-	public override void HideEquip() {
+	public virtual void HideEquip() {
 		myEquipButton.SetActive(false);
 	}
 	
-	public override void HideMemorize() {
+	public virtual void HideMemorize() {
 		myMemorizeButton.SetActive(false);
 	}
 	
-	public override void Use() {
+	public virtual void Use() {
 		HideContextMenu();
 		menu.UseSpell(myIndex, isInMemory);
 	}
 
-	public override void Equip () {
+	public virtual void Equip () {
 		HideContextMenu();
 		menu.EquipSpell(myIndex, isInMemory);
 	}
 	
-	public override void Identify() {
+	public virtual void Identify() {
 		HideContextMenu();
 		
 		List<string> SpellComponents = new List<string>(System.Enum.GetNames(typeof(SpellComponent)));
@@ -70,11 +70,11 @@ public class scriptSpellMenuItem : scriptMenuItem {
 			toIds.ToArray());
 	}
 	
-	public override void IdentifyRandom() {
+	public virtual void IdentifyRandom() {
 		menu.IdentifySpell(myIndex, isInMemory);
 	}
 
-	public override void Memorize() {
+	public virtual void Memorize() {
 		menu.MemorizeSpell(myIndex);
 	}
 }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 [System.Serializable]
 public class scriptSpellTargetingCollider : MonoBehaviour {
+	public delegate void TargetingFunc(GameObject[] targets, Vector3[] positions);
+
 	protected List<GameObject> targetsList;
 	protected List<GameObject> nonColliderTargetsList;
 	protected scriptLevelCreate levelCreator;

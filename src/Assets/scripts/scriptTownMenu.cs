@@ -28,14 +28,14 @@ public class scriptTownMenu : scriptMenu {
         base.Awake();
     }
 
-    public override void Start() {
+    public virtual void Start() {
         scriptLevelCreate.ResetFloorNumber();
         scriptPlayer.TownReset();
         UpdateItems();
         TurnToPage();
     }
 
-    public override void Update() {
+    public virtual void Update() {
         MenuPage previousPage= currentPage;
         if (Input.GetAxisRaw("AdvanceMenu") == 1 && !(axisStopper)) {
             if ((int) currentPage == 0 && myAnimator.GetBool("ShopSell")) {
@@ -60,7 +60,7 @@ public class scriptTownMenu : scriptMenu {
         if (previousPage != currentPage) TurnToPage();
     }
 
-    public override bool IsOnPage(int page) {return page==(int)currentPage;}
+    public virtual bool IsOnPage(int page) {return page==(int)currentPage;}
     public override void TurnToPage() {TurnToPage((int)currentPage);}
 
     public override void TurnToPage(int page) {
@@ -85,7 +85,7 @@ public class scriptTownMenu : scriptMenu {
         else SetDetailText(player.GetInventory()[index]);
     }
 
-    public override void SetDetailText(InventoryItem item) {
+    public virtual void SetDetailText(InventoryItem item) {
         Item itemOnDisplay= null;
         if (item != null) itemOnDisplay= ItemCatalogue.Items[(int)item.type];
         else itemOnDisplay= new Item();
@@ -101,7 +101,7 @@ public class scriptTownMenu : scriptMenu {
         }
     }
 
-    public override void SetDetailText(Upgrade uppy) {
+    public virtual void SetDetailText(Upgrade uppy) {
         Transform detailsText = transform.Find("Training/TrainingDetails/Buffer");
         detailsText.Find("Category/Text").GetComponent<Text>().text= uppy.cost.ToString();
         detailsText.Find("Name/Text").GetComponent<Text>().text= uppy.name;
@@ -110,7 +110,7 @@ public class scriptTownMenu : scriptMenu {
 
     public override void HideContextMenus() {}
 
-    public override void UpdateItems() {
+    public virtual void UpdateItems() {
         ///Remove previous entries
         loading= true;
         foreach (Text monieTracker in monieTrackers)
@@ -184,17 +184,17 @@ public class scriptTownMenu : scriptMenu {
         loading= false;
     }
     
-    public override void AddSelectedItem(int index) {
+    public virtual void AddSelectedItem(int index) {
         InventoryItem itemAtIndex= player.GetInventory()[index];
         if (!(SelectedItems.Contains(itemAtIndex))) SelectedItems.Add(itemAtIndex);
     }
 
-    public override void RemoveSelectedItem(int index) {
+    public virtual void RemoveSelectedItem(int index) {
         InventoryItem itemAtIndex= player.GetInventory()[index];
         if (SelectedItems.Contains(itemAtIndex)) SelectedItems.Remove(itemAtIndex);
     }
 
-    public override void SellItems(int index) {
+    public virtual void SellItems(int index) {
         int sellValue= 0;
         if (SelectedItems.Count > 0) foreach (InventoryItem item in SelectedItems) sellValue += item.getCost();
         else sellValue= player.GetInventory()[index].getCost();
@@ -219,7 +219,7 @@ public class scriptTownMenu : scriptMenu {
         player.GetInventory().Remove(item);
     }
     
-    public override void BuyItem(InventoryItem item) {
+    public virtual void BuyItem(InventoryItem item) {
         if (!(CanBuy(item))) return;
         SummonPopup("Would you like to buy "+((item.type != ItemType.Spell) ? "a ":"")+item.getName()+
              " for "+(ItemPriceHike * item.getCost())+" Kip?",
@@ -241,7 +241,7 @@ public class scriptTownMenu : scriptMenu {
         );
     }
 
-    public override void BuyUpgrade(Upgrade uppy) {
+    public virtual void BuyUpgrade(Upgrade uppy) {
         if (!(CanBuy(uppy))) return;
         SummonPopup("Would you like to buy "+uppy.name+
              " for "+uppy.cost+" Ether?",
@@ -256,23 +256,23 @@ public class scriptTownMenu : scriptMenu {
         );
     }
 
-    public override bool CanBuy(InventoryItem item) {
+    public virtual bool CanBuy(InventoryItem item) {
         return scriptPlayer.GetMonies() >= item.getCost() * ItemPriceHike;
     }
-    public override bool CanBuy(Upgrade uppy) {
+    public virtual bool CanBuy(Upgrade uppy) {
         return scriptPlayer.GetEther() >= uppy.cost;
     }
 
-    public override void HeadToTheDungeon() {
+    public virtual void HeadToTheDungeon() {
         FadeOut();
         Invoke("LoadDungeon", 2);
     }
 
-    public override void FadeOut() {
+    public virtual void FadeOut() {
         myAnimator.SetTrigger("FadeOut");
     }
     
-    public override void LoadDungeon() {
+    public virtual void LoadDungeon() {
         Application.LoadLevel("Generator");
     }
 }

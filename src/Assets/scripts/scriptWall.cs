@@ -23,7 +23,7 @@ public class scriptWall : scriptCharacter {
 				levelCreator = generator.GetComponent<scriptLevelCreate>();
 
 			if(activeObject)
-				activeObject.setTeleportCallback(AfterTP);
+				activeObject.setTeleportCallback(new CompilerGenerated.ce(AfterTP));
 
 			Transform cubey = transform.Find ("Cube");
 			if(cubey)
@@ -49,13 +49,13 @@ public class scriptWall : scriptCharacter {
 	}
 
 
-	protected override void AfterTP()
+	protected virtual void AfterTP()
 	{
 		if(enabled)
 			ChangePosition(Mathf.RoundToInt(transform.position.x), Mathf.RoundToInt(transform.position.z));
 	}
 
-	protected override void ChangePosition(int x, int y)
+	protected virtual void ChangePosition(int x, int y)
 	{
 		if(levelCreator && !levelCreator.dontGenerate)
 		{

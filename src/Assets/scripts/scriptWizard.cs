@@ -32,8 +32,8 @@ public class scriptWizard : scriptInventory {
 	{
 		base.Awake();
 
-		if(ao)
-			ao.setCastSpellCallback(CastSpellCallback);
+		if(activeObject)
+			activeObject.setCastSpellCallback(CastSpellCallback);
 
 		AI = GetComponent<scriptAIController>();
 
@@ -64,11 +64,11 @@ public class scriptWizard : scriptInventory {
 		}
 	}
 
-	public override int getEnergy()
+	public virtual int getEnergy()
 	{
 		return energy;
 	}
-	public override void setEnergy(int nerg)
+	public virtual void setEnergy(int nerg)
 	{
 		energy = nerg;
 
@@ -76,11 +76,11 @@ public class scriptWizard : scriptInventory {
 			player.UpdateEnergy(energy);
 	}
 
-	public override void MemorizeSpell(Spell newSpell)
+	public virtual void MemorizeSpell(Spell newSpell)
 	{
 		MemorizeSpell(newSpell, true);
 	}
-	public override void MemorizeSpell(Spell newSpell, bool logIt)
+	public virtual void MemorizeSpell(Spell newSpell, bool logIt)
 	{
 		if(logIt) stepper.AddLog(getName() + ((getName() != "You") ? " has" : " have") + " memorized " + "<color=#cc88ffff>" + newSpell.getName() + ".</color>");
 
@@ -94,7 +94,7 @@ public class scriptWizard : scriptInventory {
 	}
 
 
-	public override void MemorizeInventorySpell(int index)
+	public virtual void MemorizeInventorySpell(int index)
 	{
 		if(inventory[index].type != ItemType.Spell)
 			return;
@@ -117,16 +117,16 @@ public class scriptWizard : scriptInventory {
 		RemoveFromInventory(index);
 	}
 
-	public override void SelectDefaultSpell()
+	public virtual void SelectDefaultSpell()
 	{
 		selectedSpellIndex = 0; 
 		selectedSpellInMemory = true;
 	}
-	public override void SelectSpell(int newIndex)
+	public virtual void SelectSpell(int newIndex)
 	{
 		SelectSpell(newIndex, true);
 	}
-	public override void SelectSpell(int newIndex, bool isInMemory)
+	public virtual void SelectSpell(int newIndex, bool isInMemory)
 	{
 		if(!isInMemory && inventory[newIndex].type != ItemType.Spell)
 			return;
@@ -147,19 +147,19 @@ public class scriptWizard : scriptInventory {
 		}
 	}
 
-	public override int getSelectedSpellIndex()
+	public virtual int getSelectedSpellIndex()
 	{
 		return selectedSpellIndex;
 	}
-	public override bool getSelectedSpellInMemory()
+	public virtual bool getSelectedSpellInMemory()
 	{
 		return selectedSpellInMemory;
 	}
-	public override Spell getSpell(int index, bool isFromMemory)
+	public virtual Spell getSpell(int index, bool isFromMemory)
 	{
 		return (isFromMemory) ? memorizedSpells[index] : inventory[index].spell;
 	}
-	public override Spell getSelectedSpell()
+	public virtual Spell getSelectedSpell()
 	{
 		return getSpell(selectedSpellIndex, selectedSpellInMemory);
 	}
@@ -171,7 +171,7 @@ public class scriptWizard : scriptInventory {
 		freeBeingCast = true;
 	}
 
-	public override bool CastSpell()
+	public virtual bool CastSpell()
 	{
 		if(isCasting)
 		{
@@ -188,7 +188,7 @@ public class scriptWizard : scriptInventory {
 			return CastSpell(getSelectedSpell());
 		}
 	}
-	public override bool CastSpell(int idx, bool isInMemory)
+	public virtual bool CastSpell(int idx, bool isInMemory)
 	{
 		if(isCasting)
 		{
@@ -215,12 +215,12 @@ public class scriptWizard : scriptInventory {
 			return CastSpell(inventory[idx].spell);
 		}
 	}
-	public override bool CastSpell(Spell theSpell, bool costsEnergy)
+	public virtual bool CastSpell(Spell theSpell, bool costsEnergy)
 	{
 		freeBeingCast = !costsEnergy;
 		return CastSpell(theSpell);
 	}
-	public override bool CastSpell(Spell theSpell)
+	public virtual bool CastSpell(Spell theSpell)
 	{
 		if(isCasting)
 		{
@@ -247,7 +247,7 @@ public class scriptWizard : scriptInventory {
 	{
 		if(isCasting && spellBeingCast != null)
 		{
-			if(ao.MyTurnOrNo())
+			if(activeObject.MyTurnOrNo())
 			{
 				string addedLog = string.Empty;
 
@@ -262,7 +262,7 @@ public class scriptWizard : scriptInventory {
 				return true;
 			}
 		}
-		else ao.ReleaseCastLock();
+		else activeObject.ReleaseCastLock();
 
 		return false;
 	}
@@ -299,23 +299,23 @@ public class scriptWizard : scriptInventory {
 		while(spell.StillProcessing())
 			yield return null;
 
-		ao.ReleaseCastLock();
+		activeObject.ReleaseCastLock();
 	}
 
-	public override void ForceCastingStage()
+	public virtual void ForceCastingStage()
 	{
-		if(ao)
+		if(activeObject)
 		{
 			if(player)
-				ao.setPending(StepStage.PlayerCasting);
-			else ao.setPending(StepStage.Casting);
+				activeObject.setPending(StepStage.PlayerCasting);
+			else activeObject.setPending(StepStage.Casting);
 		}
 	}
 
 
 
 
-	public override void SelectTarget(scriptSpellTargetingCollider.TargetingFunc callback)
+	public virtual void SelectTarget(scriptSpellTargetingCollider.TargetingFunc callback)
 	{
 		if(player)
 			stepper.setGameState(GameState.SelectingTarget);
@@ -326,7 +326,7 @@ public class scriptWizard : scriptInventory {
 			AI.SingleTarget();
 	}
 
-	public override void AreaSelectTarget(scriptSpellTargetingCollider.TargetingFunc callback)
+	public virtual void AreaSelectTarget(scriptSpellTargetingCollider.TargetingFunc callback)
 	{
 		SpellTargetingCallback = callback;
 
@@ -340,7 +340,7 @@ public class scriptWizard : scriptInventory {
 		}
 	}
 
-	public override void SelectSpellAsTarget(scriptSpellTargetingCollider.TargetingFunc callback)
+	public virtual void SelectSpellAsTarget(scriptSpellTargetingCollider.TargetingFunc callback)
 	{
 		if(player)
 			stepper.setGameState(GameState.SelectingSpellAsTarget);
@@ -348,18 +348,18 @@ public class scriptWizard : scriptInventory {
 		SpellTargetingCallback = callback;
 	}
 
-	public override void AfterSelectCallback(GameObject[] targets, Vector3[] positions)
+	public virtual void AfterSelectCallback(GameObject[] targets, Vector3[] positions)
 	{
 		stepper.setGameState(GameState.Playing);
 		SpellTargetingCallback(targets, positions);
 	}
-	public override void AfterSelectCallback(GameObject[] targets, Vector3[] positions, Vector3 center)
+	public virtual void AfterSelectCallback(GameObject[] targets, Vector3[] positions, Vector3 center)
 	{
 		spellTargetCenter = center;
 		AfterSelectCallback(targets, positions);
 	}
 
-	public override Vector3 getSpellTargetCenter()
+	public virtual Vector3 getSpellTargetCenter()
 	{
 		return spellTargetCenter;
 	}
@@ -367,32 +367,32 @@ public class scriptWizard : scriptInventory {
 
 
 
-	public override GameObject[] ConeTarget()
+	public virtual GameObject[] ConeTarget()
 	{
 		return myCone.getTargets();
 	}
 
-	public override Vector3[] ConePositions()
+	public virtual Vector3[] ConePositions()
 	{
 		return myCone.getPositions();
 	}
 
-	public override void ConeParticles(int index)
+	public virtual void ConeParticles(int index)
 	{
 		myCone.PlayParticles(index);
 	}
 
-	public override float GetConeParticleTime(int index)
+	public virtual float GetConeParticleTime(int index)
 	{
 		return myCone.GetParticleTime(index);
 	}
 
-	public override GameObject[] TouchTarget()
+	public virtual GameObject[] TouchTarget()
 	{
 		return myTouch.getTargets();
 	}
 
-	public override Vector3 getTouchTargetPos()
+	public virtual Vector3 getTouchTargetPos()
 	{
 		return myTouch.getPositions()[0];
 	}
@@ -400,7 +400,7 @@ public class scriptWizard : scriptInventory {
 
 
 
-	public override void LineTarget(Spell spell, scriptSpellTargetingCollider.TargetingFunc hitCallback)
+	public virtual void LineTarget(Spell spell, scriptSpellTargetingCollider.TargetingFunc hitCallback)
 	{
 		stepper.setGameState(GameState.SpellTraveling);
 		Transform boltCol = (Transform)Object.Instantiate(lineCollider, transform.position + 0.75f * transform.forward + lineCollider.position, transform.rotation);
@@ -419,16 +419,16 @@ public class scriptWizard : scriptInventory {
 		};
 	}
 
-	public override List<Spell> getMemorizedSpells()
+	public virtual List<Spell> getMemorizedSpells()
 	{
 		return memorizedSpells;
 	}
-	public override void setMemorizedSpells(List<Spell> spellList)
+	public virtual void setMemorizedSpells(List<Spell> spellList)
 	{
 		memorizedSpells = spellList;
 	}
 
-	public override bool UseItem(int index)
+	public virtual bool UseItem(int index)
 	{
 		if(index >= inventory.Count)
 			return false;
@@ -467,13 +467,13 @@ public class scriptWizard : scriptInventory {
 
 
 
-	public override void ContinueFromMenu()
+	public virtual void ContinueFromMenu()
 	{
 		if(player)
 			player.ContinueFromMenu();
 	}
 
-	public override void AdjustMaxEnergy(int newEnergy)
+	public virtual void AdjustMaxEnergy(int newEnergy)
 	{
 		int dif = newEnergy - maxEnergy;
 		maxEnergy = newEnergy;
@@ -488,7 +488,7 @@ public class scriptWizard : scriptInventory {
 
 
 	//adds energy. Returns amount of energy actually added.
-	public override int AdjustEnergy(int addEnergy)
+	public virtual int AdjustEnergy(int addEnergy)
 	{
 
 		addEnergy = Mathf.Min(addEnergy, maxEnergy - energy);

@@ -547,6 +547,19 @@ public class scriptMenu : MonoBehaviour {
     DisableMenu();
   }
   
+  public virtual void SummonPopup(string title, string[] options, params System.Action[] callbacks) {
+    Boo.Lang.ICallable[] callables = new Boo.Lang.ICallable[callbacks.Length];
+    for(int i = 0; i < callbacks.Length; i++) {
+      System.Action callback = callbacks[i];
+      callables[i] = new PopupCallback(() => { callback(); return null; });
+    }
+    SummonPopup(title, options, callables);
+  }
+  
+  public virtual void SummonPrompt(string title, string defaultVal, System.Action<string> callback) {
+    SummonPrompt(title, defaultVal, new PromptCallback(callback));
+  }
+  
   public virtual void SummonPrompt(string title, string defaultVal, Boo.Lang.ICallable callback) {
     
     RectTransform popupUI = (RectTransform)GameObject.Instantiate(PromptSample, Vector3.one, Quaternion.identity);
@@ -606,6 +619,19 @@ public class scriptMenu : MonoBehaviour {
   }
 	
   public virtual void Main () {}
+
+  private class PromptCallback : Boo.Lang.ICallable {
+    private System.Action<string> action;
+
+    public PromptCallback(System.Action<string> action) {
+      this.action = action;
+    }
+
+    public object Call(object[] args) {
+      action((string)args[0]);
+      return null;
+    }
+  }
 
   private class PopupCallback : Boo.Lang.ICallable {
     private System.Func<object> action;

@@ -30,12 +30,12 @@ public class scriptTargetingReticle : scriptSpellTargetingCollider
         myGraficks = transform.Find("Graficks");
     }
 
-    public override void OnEnable()
+    public virtual void OnEnable()
     {
         mousePos = Input.mousePosition;
     }
 
-    public override void Update()
+    public virtual void Update()
     {
         if (Input.mousePosition != mousePos)
         {

@@ -7,7 +7,7 @@ public class scriptUpgradeMenuItem : scriptMenuItem {
 	public scriptTownMenu shopMenu;
 	public bool purchasable;
 
-	public override void setUpgrade(Upgrade uppy)
+	public virtual void setUpgrade(Upgrade uppy)
 	{
 		upgrade = uppy;
 	}
@@ -16,17 +16,17 @@ public class scriptUpgradeMenuItem : scriptMenuItem {
 		shopMenu.SetDetailText(upgrade);
 	}
 
-	public override string getName()
+	public virtual string getName()
 	{
 		return upgrade.name;
 	}
 
-	public override void Buy()
+	public virtual void Buy()
 	{
 		shopMenu.BuyUpgrade(upgrade);
 	}
 
-	public override void Update()
+	public virtual void Update()
 	{
 		if(gameObject.active && purchasable)
 		{

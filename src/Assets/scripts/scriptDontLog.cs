@@ -1,0 +1,6 @@
+using UnityEngine;
+
+//marks an object whose spell effect sentences are not logged
+[System.Serializable]
+public class scriptDontLog : MonoBehaviour {
+}

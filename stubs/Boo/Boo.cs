@@ -1,0 +1,62 @@
+// Stand-in for Boo's runtime library (no registry serves Boo.Lang): the callable interface, Hash, and the string/equality helpers converted Boo code calls.
+using System;
+using System.Globalization;
+
+namespace Boo.Lang
+{
+    public interface ICallable
+    {
+        object Call(object[] args);
+    }
+
+    public class Hash : System.Collections.Hashtable
+    {
+    }
+}
+
+namespace Boo.Lang.Runtime
+{
+    public static class RuntimeServices
+    {
+        public static string op_Addition(string lhs, string rhs) => (lhs ?? "") + (rhs ?? "");
+
+        public static string op_Addition(string lhs, object rhs) => (lhs ?? "") + Convert.ToString(rhs, CultureInfo.InvariantCulture);
+
+        public static string op_Addition(object lhs, string rhs) => Convert.ToString(lhs, CultureInfo.InvariantCulture) + (rhs ?? "");
+
+        // Boo's ==: null-safe Equals, with numbers of different types compared by value.
+        public static bool EqualityOperator(object lhs, object rhs)
+        {
+            if (ReferenceEquals(lhs, rhs))
+            {
+                return true;
+            }
+            if (lhs == null)
+            {
+                return rhs.Equals(null);
+            }
+            if (rhs == null)
+            {
+                return lhs.Equals(null);
+            }
+            if (IsNumber(lhs) && IsNumber(rhs))
+            {
+                return Convert.ToDouble(lhs, CultureInfo.InvariantCulture) == Convert.ToDouble(rhs, CultureInfo.InvariantCulture);
+            }
+            return lhs.Equals(rhs);
+        }
+
+        static bool IsNumber(object o)
+        {
+            switch (Type.GetTypeCode(o.GetType()))
+            {
+                case TypeCode.SByte: case TypeCode.Byte: case TypeCode.Int16: case TypeCode.UInt16:
+                case TypeCode.Int32: case TypeCode.UInt32: case TypeCode.Int64: case TypeCode.UInt64:
+                case TypeCode.Single: case TypeCode.Double: case TypeCode.Decimal:
+                    return !o.GetType().IsEnum;
+                default:
+                    return false;
+            }
+        }
+    }
+}
