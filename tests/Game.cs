@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// A game started as the console host starts it: the scenes of example/, driven by its commands.
+public sealed class Game : IDisposable
+{
+    public readonly StringWriter Output = new StringWriter();
+    public readonly Commands Commands;
+
+    public Game(string scene, int seed = 1)
+    {
+        Scenes.Register();
+        UnityEngine.Random.InitState(seed);
+        Host.Errors.Clear();
+        Commands = new Commands(Output);
+        Host.LoadScene(scene);
+        Commands.Report();
+    }
+
+    // Generator at its first floor, generated and playing.
+    public static Game Dungeon(int seed = 1)
+    {
+        scriptLevelCreate.ResetFloorNumber();
+        scriptPlayer.UnloadPlayer();
+        Spell.identified = null;
+        var game = new Game("Generator", seed);
+        game.Until(() => game.Stepper.getGameState() == GameState.Playing, 5000);
+        return game;
+    }
+
+    public scriptStepper Stepper => GameObject.Find("Stepper").GetComponent<scriptStepper>();
+    public scriptLevelCreate Level => GameObject.Find("Stepper").GetComponent<scriptLevelCreate>();
+    public GameObject Player => GameObject.FindGameObjectWithTag("Player");
+
+    public void Run(params string[] lines)
+    {
+        foreach (string line in lines) Commands.Run(line);
+    }
+
+    // runs frames until the condition holds; fails after max frames
+    public void Until(Func<bool> condition, int max)
+    {
+        for (int i = 0; !condition(); i++)
+        {
+            Assert.True(i < max, "not reached in " + max + " frames:\n" + Output);
+            Commands.Frames(1);
+        }
+    }
+
+    public void Dispose()
+    {
+        Commands.Dispose();
+        Assert.Empty(Host.Errors);
+    }
+}
