@@ -63,7 +63,8 @@ public static class Scenes
         Transform skeleton = Enemy("Skeleton", "skeleton", 12, 8, e => e.meleeStrength = 3,
             Stage(1f, AIMindset.Offensive));
 
-        GameObject wall = Obj("Wall", null, typeof(BoxCollider), typeof(scriptActiveObject), typeof(scriptWall),
+        // Walls are found through the level map (the targeting colliders' "non-collider targets"), so they carry no collider.
+        GameObject wall = Obj("Wall", null, typeof(scriptActiveObject), typeof(scriptWall),
             typeof(scriptDontLog), typeof(scriptFoundObject));
         Tagged(wall, "Wall", "Wall");
         wall.GetComponent<scriptActiveObject>().stationary = true;

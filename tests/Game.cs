@@ -16,6 +16,8 @@ public sealed class Game : IDisposable
         Scenes.Register();
         UnityEngine.Random.InitState(seed);
         Host.Errors.Clear();
+        foreach (string axis in new[] { "Horizontal", "Vertical", "AdvanceMenu", "ScrollLogWindow" }) Input.SetAxis(axis, 0);
+        foreach (string button in new[] { "StandStill", "SpeedUp", "CastSpell", "Menu", "Inventory", "SpellList", "Submit", "Cancel", "Multiselect" }) Input.SetButton(button, false);
         Commands = new Commands(Output);
         Host.LoadScene(scene);
         Commands.Report();

@@ -1,0 +1,256 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Jobs 2, 3 and 9: floor generation, turns and movement with vision, the exit to the next floor; and the rules under them.
+public class DungeonTests
+{
+    static readonly (int x, int y)[] Dirs = { (1, 0), (-1, 0), (0, 1), (0, -1) };
+
+    static (int x, int y) Tile(Transform t) => (Mathf.RoundToInt(t.position.x), Mathf.RoundToInt(t.position.z));
+
+    static T Private<T>(object o, string field) =>
+        (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+    // Tiles reachable on foot from (x, y): 4-neighbours that are not walls.
+    static HashSet<(int, int)> Reachable(scriptLevelCreate level, int x, int y)
+    {
+        var seen = new HashSet<(int, int)> { (x, y) };
+        for (var queue = new Queue<(int x, int y)>(seen); queue.Count > 0;)
+        {
+            var p = queue.Dequeue();
+            foreach (var n in Dirs.Select(d => (p.x + d.x, p.y + d.y)))
+                if (level.getLevelMap(n.Item1, n.Item2) != ObjectKeyNames.Wall && seen.Add(n)) queue.Enqueue(n);
+        }
+        return seen;
+    }
+
+    // One turn: the input held until the stepper is back at Deciding one step later, then released.
+    static void Turn(Game game, params string[] hold)
+    {
+        float step = game.Stepper.getStep();
+        game.Run(hold);
+        game.Until(() => game.Stepper.getStep() >= step + 1 && game.Stepper.getStepStage() == StepStage.Deciding, 300);
+        game.Run("axis Horizontal 0", "axis Vertical 0", "release StandStill", "release SpeedUp");
+    }
+
+    static string Axis((int x, int y) d) => d.x != 0 ? "axis Horizontal " + d.x : "axis Vertical " + d.y;
+
+    // Arranges a situation: moves a character to a free tile as the level's map knows it.
+    static void Place(scriptLevelCreate level, Transform who, (int x, int y) to)
+    {
+        var from = Tile(who);
+        level.updateLevelMovingObjects(from.x, from.y, null);
+        who.position = new Vector3(to.x, 0, to.y);
+        typeof(scriptActiveObject).GetField("desiredPos", BindingFlags.Instance | BindingFlags.NonPublic)
+            .SetValue(who.GetComponent<scriptActiveObject>(), who.position);
+        level.updateLevelMovingObjects(to.x, to.y, who);
+    }
+
+    static (int x, int y) FreeNeighbour(scriptLevelCreate level, (int x, int y) at) =>
+        Dirs.Select(d => (at.x + d.x, at.y + d.y)).First(n => level.getLevelMap(n.Item1, n.Item2) == ObjectKeyNames.Blank && level.CanMoveTo(n.Item1, n.Item2));
+
+    [Fact]
+    public void Generation_PassesEveryStateAndTheExitIsReachableFromThePlayer()
+    {
+        scriptLevelCreate.ResetFloorNumber();
+        scriptPlayer.UnloadPlayer();
+        Spell.identified = null;
+        using (var game = new Game("Generator", 1))
+        {
+            var states = new List<LevelCreatorState>();
+            var loading = new List<string>();
+            Text text = GameObject.Find("LoadingScreen").GetComponent<scriptLoadingScreen>().loadingText;
+            game.Until(() =>
+            {
+                if (states.LastOrDefault() != game.Level.getState()) states.Add(game.Level.getState());
+                if (text.gameObject.activeInHierarchy) loading.Add(text.text);
+                return game.Stepper.getGameState() == GameState.Playing;
+            }, 3000);
+
+            // (Start sets CreateRooms and the same frame's Update makes the rooms: the first state a frame ends in is LayFloor.)
+            Assert.Equal(new[] { LevelCreatorState.LayFloor, LevelCreatorState.ConnectRoomsFirstPass,
+                LevelCreatorState.ConnectRoomsSecondPass, LevelCreatorState.ConnectRoomsThirdPass, LevelCreatorState.Tractors,
+                LevelCreatorState.AddNoise, LevelCreatorState.AddEnemies, LevelCreatorState.AddItems, LevelCreatorState.CreateKeyItems,
+                LevelCreatorState.Building, LevelCreatorState.ActivatePlayer, LevelCreatorState.ClearLoadingScreen, LevelCreatorState.Finished },
+                states.SkipWhile(s => s == LevelCreatorState.Initial));
+            Assert.Equal("Loading: 100%", loading.Last());
+            Assert.False(GameObject.Find("LoadingScreen"));
+            Assert.Equal(-1, Camera.main.cullingMask);
+            Assert.Contains("Now entering floor 1!", game.Output.ToString());
+            Assert.DoesNotContain(Host.AllObjects(), g => g.GetComponent<scriptTractor>());
+
+            // Player, exit, enemies, destructables and items are placed; the player can walk to the exit.
+            Assert.True(game.Player.activeInHierarchy);
+            var start = Tile(game.Player.transform);
+            HashSet<(int, int)> reachable = Reachable(game.Level, start.x, start.y);
+            Assert.Single(reachable, p => game.Level.getLevelMap(p.Item1, p.Item2) == ObjectKeyNames.Exit);
+            Assert.NotEmpty(GameObject.FindGameObjectsWithTag("Enemy"));
+            Assert.NotEmpty(GameObject.FindGameObjectsWithTag("Destructable"));
+            Assert.NotEmpty(GameObject.FindGameObjectsWithTag("Item"));
+        }
+    }
+
+    [Fact]
+    public void Turns_AStepMovesOneTileAWallOnlyTurnsVisionFollowsAndWaitingPassesATurn()
+    {
+        using (var game = Game.Dungeon(1))
+        {
+            scriptLevelCreate level = game.Level;
+            Transform player = game.Player.transform;
+            var ao = player.GetComponent<scriptActiveObject>();
+            var at = Tile(player);
+            var wall = Dirs.First(d => level.getLevelMap(at.x + d.x, at.y + d.y) == ObjectKeyNames.Wall);
+            var free = Dirs.First(d => level.CanMoveTo(at.x + d.x, at.y + d.y));
+
+            // Into a wall: the player faces it, no turn passes.
+            float step = game.Stepper.getStep();
+            game.Run(Axis(wall), "frames 30", "axis Horizontal 0", "axis Vertical 0");
+            Assert.Equal(at, Tile(player));
+            Assert.Equal(new Vector2(wall.x, wall.y), ao.getFacing());
+            Assert.Equal(step, game.Stepper.getStep());
+
+            // A free tile: one tile in one turn, and the level's map follows.
+            var lit = LitTiles(level);
+            Turn(game, Axis(free));
+            var to = (at.x + free.x, at.y + free.y);
+            Assert.Equal(to, Tile(player));
+            Assert.Equal(new Vector2(free.x, free.y), ao.getFacing());
+            Assert.Equal(step + 1, game.Stepper.getStep());
+            Assert.Equal(player, level.getLevelMovingObject(to.Item1, to.Item2));
+            Assert.Null(level.getLevelMovingObject(at.x, at.y));
+
+            // Vision: new tiles are lit, some behind go dark again but stay seen; walls and enemies in sight are shown.
+            var nowLit = LitTiles(level);
+            Assert.NotEmpty(nowLit.Except(lit));
+            var darkAgain = lit.Except(nowLit).ToList();
+            Assert.NotEmpty(darkAgain);
+            Assert.All(darkAgain, p => Assert.True(level.getLevelMapSeen(p.Item1, p.Item2)));
+            foreach (var p in nowLit.Where(p => level.getLevelMap(p.Item1, p.Item2) == ObjectKeyNames.Wall && level.IsInBounds(p.Item1, p.Item2)))
+                Assert.True(level.ObjectAtMapPos(p.Item1, p.Item2).Find("mmQuad").gameObject.activeSelf);
+            foreach (Transform enemy in GameObject.FindGameObjectsWithTag("Enemy").Select(g => g.transform))
+                Assert.Equal(!level.IsDark(Tile(enemy).x, Tile(enemy).y), enemy.Find("mmQuad").GetComponent<Renderer>().enabled);
+
+            // StandStill + SpeedUp waits a turn.
+            Turn(game, "hold StandStill", "hold SpeedUp");
+            Assert.Equal(to, Tile(player));
+            Assert.Equal(step + 2, game.Stepper.getStep());
+        }
+    }
+
+    static HashSet<(int, int)> LitTiles(scriptLevelCreate level) => Tiles(level).Where(p => !level.IsDark(p.x, p.y)).ToHashSet();
+
+    static IEnumerable<(int x, int y)> Tiles(scriptLevelCreate level) =>
+        Enumerable.Range(0, level.getDim(0) * level.getDim(1)).Select(i => (i / level.getDim(1), i % level.getDim(1)));
+
+    [Fact]
+    public void NextFloor_TheExitAsksNoGoesOnPlayingYesBuildsFloorTwo()
+    {
+        using (var game = Game.Dungeon(1))
+        {
+            scriptLevelCreate level = game.Level;
+            var exit = Tiles(level).Single(p => level.getLevelMap(p.x, p.y) == ObjectKeyNames.Exit);
+            var before = FreeNeighbour(level, exit);
+            var onto = (exit.x - before.Item1, exit.y - before.Item2);
+            Place(level, game.Player.transform, before);
+            const string question = "popup: Would you like to advance to the next level? [No] [Yes]";
+
+            Turn(game, Axis(onto));
+            game.Run("frames 2");
+            Assert.Equal(exit, Tile(game.Player.transform));
+            Assert.Contains(question, game.Output.ToString());
+            game.Run("click No GetClicked", "frames 2");
+            Assert.False(game.Commands.Find("Yes"));
+            Assert.Equal(GameState.Playing, game.Stepper.getGameState());
+
+            // Off and back on: asked again; Yes loads Generator at floor 2.
+            Turn(game, Axis((-onto.Item1, -onto.Item2)));
+            Assert.Equal(before, Tile(game.Player.transform));
+            Turn(game, Axis(onto));
+            game.Run("frames 2");
+            Assert.Equal(2, game.Output.ToString().Split(question).Length - 1);
+            game.Run("click Yes GetClicked", "frames 1");
+            game.Until(() => game.Stepper.getGameState() == GameState.Playing, 5000);
+            Assert.Equal(2, scriptLevelCreate.getFloorNumber());
+            Assert.Contains("scene Generator", game.Output.ToString().Split("Would you like").Last());
+            Assert.Contains("Now entering floor 2!", game.Output.ToString());
+        }
+    }
+
+    [Fact]
+    public void RoomJoining_TheTractorsJoinEveryRoomOnEverySeed()
+    {
+        for (int seed = 1; seed <= 20; seed++)
+        {
+            scriptLevelCreate.ResetFloorNumber();
+            using (var game = new Game("Generator", seed))
+            {
+                game.Until(() => game.Level.getState() == LevelCreatorState.AddNoise, 1000);
+                Bounds[] rooms = Private<Bounds[]>(game.Level, "rooms");
+                HashSet<(int, int)> joined = Reachable(game.Level, (int)rooms[0].min.x, (int)rooms[0].min.z);
+                Assert.All(rooms, r => Assert.Contains(((int)r.min.x, (int)r.min.z), joined));
+            }
+        }
+    }
+
+    // A waiting turn with a kobold next to the player: the step runs only in Moving, the kobold's attack comes after it, in Casting,
+    // and the turn ends back at Deciding one step later.
+    [Fact]
+    public void Stepper_ATurnGoesThroughItsStagesInOrderAndEnemiesActWithinIt()
+    {
+        using (var game = Game.Dungeon(1))
+        {
+            Transform player = game.Player.transform;
+            Transform kobold = GameObject.FindGameObjectsWithTag("Enemy").First().transform;
+            Place(game.Level, kobold, FreeNeighbour(game.Level, Tile(player)));
+            var frames = new List<(StepStage stage, float step, bool hit)>();
+            float step = game.Stepper.getStep();
+            game.Run("hold StandStill", "hold SpeedUp");
+            game.Until(() =>
+            {
+                frames.Add((game.Stepper.getStepStage(), game.Stepper.getStep(), game.Output.ToString().Contains("Kobold uses Melee Attack.")));
+                return game.Stepper.getStep() >= step + 1 && game.Stepper.getStepStage() == StepStage.Deciding;
+            }, 300);
+            game.Run("release StandStill", "release SpeedUp");
+
+            Assert.Equal(new[] { StepStage.Deciding, StepStage.Moving, StepStage.Casting, StepStage.Ticks, StepStage.Deciding },
+                frames.Select(f => f.stage).Where((s, i) => i == 0 || s != frames[i - 1].stage));
+            for (int i = 1; i < frames.Count; i++)
+                if (frames[i].step != frames[i - 1].step) Assert.Equal(StepStage.Moving, frames[i].stage);
+            Assert.Equal(step + 1, frames.Last().step);
+            var hit = frames.First(f => f.hit);
+            Assert.Equal((StepStage.Casting, step + 1), (hit.stage, hit.step));
+        }
+    }
+
+    // The allowed area is the map less its outer ring: nothing is dug or placed on the ring, and off-map asks answer "wall".
+    [Fact]
+    public void Edges_IsInBoundsAndCanMoveToKeepToTheMap()
+    {
+        using (var game = Game.Dungeon(1))
+        {
+            scriptLevelCreate level = game.Level;
+            int d = level.getDim(0);
+            foreach (var (x, y) in Tiles(level))
+            {
+                bool inside = x > 0 && y > 0 && x < d - 1 && y < d - 1;
+                Assert.Equal(inside, level.IsInBounds(x, y));
+                if (inside) continue;
+                Assert.Equal(ObjectKeyNames.Wall, level.getLevelMap(x, y));
+                Assert.False(level.CanMoveTo(x, y));
+                Assert.Null(level.ObjectAtMapPos(x, y));
+            }
+            foreach (var (x, y) in new[] { (-1, 5), (5, -1), (d, 5), (5, d), (-1, -1) })
+                Assert.Equal((ObjectKeyNames.Wall, false), (level.AtMapPos(x, y), level.CanMoveTo(x, y)));
+
+            // Inside: a wall or a character blocks, a free tile does not.
+            var at = Tile(game.Player.transform);
+            var e = Tile(GameObject.FindGameObjectsWithTag("Enemy").First().transform);
+            var wall = Dirs.Select(dd => (x: at.x + dd.x, y: at.y + dd.y)).First(n => level.getLevelMap(n.x, n.y) == ObjectKeyNames.Wall);
+            Assert.Equal(new[] { false, false, false, true }, new[] { at, e, wall, FreeNeighbour(level, at) }.Select(p => level.CanMoveTo(p.x, p.y)));
+        }
+    }
+}
