@@ -29,6 +29,7 @@ public sealed class Game : IDisposable
         scriptLevelCreate.ResetFloorNumber();
         scriptPlayer.UnloadPlayer();
         Spell.identified = null;
+        SpellLanguage.ReInitLanguage();
         var game = new Game("Generator", seed);
         game.Until(() => game.Stepper.getGameState() == GameState.Playing, 5000);
         return game;
