@@ -157,6 +157,7 @@ public class Commands : IDisposable
             return;
         }
         foreach (GameObject root in roots) Show(root.transform, root.name);
+        foreach (string box in GUI.Boxes) output.WriteLine("GUI: " + box);
     }
 
     void Show(Transform t, string path)

@@ -22,8 +22,6 @@ namespace Boo.Lang.Runtime
 
         public static string op_Addition(string lhs, object rhs) => (lhs ?? "") + Convert.ToString(rhs, CultureInfo.InvariantCulture);
 
-        public static string op_Addition(object lhs, string rhs) => Convert.ToString(lhs, CultureInfo.InvariantCulture) + (rhs ?? "");
-
         // Boo's ==: null-safe Equals, with numbers of different types compared by value.
         public static bool EqualityOperator(object lhs, object rhs)
         {

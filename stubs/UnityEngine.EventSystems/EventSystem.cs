@@ -33,17 +33,5 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        readonly EventSystem eventSystem;
-
-        public BaseEventData(EventSystem eventSystem)
-        {
-            this.eventSystem = eventSystem;
-        }
-
-        public GameObject selectedObject
-        {
-            get => eventSystem.currentSelectedGameObject;
-            set => eventSystem.SetSelectedGameObject(value);
-        }
     }
 }

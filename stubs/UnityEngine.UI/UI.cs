@@ -28,11 +28,7 @@ namespace UnityEngine.UI
     {
         public enum Mode
         {
-            None = 0,
-            Horizontal = 1,
-            Vertical = 2,
-            Automatic = 3,
-            Explicit = 4
+            Automatic = 3
         }
 
         public Mode mode;
@@ -76,21 +72,10 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
         [SerializeField] float m_Value;
 
-        // Like Unity, changing a limit clamps the value again.
-        public float minValue
-        {
-            get => m_MinValue;
-            set
-            {
-                m_MinValue = value;
-                this.value = m_Value;
-            }
-        }
-
+        // Like Unity, changing the limit clamps the value again; the minimum is Unity's default, 0.
         public float maxValue
         {
             get => m_MaxValue;
@@ -104,7 +89,7 @@ namespace UnityEngine.UI
         public float value
         {
             get => m_Value;
-            set => m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+            set => m_Value = Mathf.Clamp(value, 0f, m_MaxValue);
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator (no registry serves UnityEngine): keeps bool/int/float/trigger parameters; no states or clips are played.
+// Stand-in for Unity's Animator (no registry serves UnityEngine): keeps bool, int and trigger parameters; no states or clips are played.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,19 +7,13 @@ namespace UnityEngine
     {
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         readonly Dictionary<string, int> ints = new Dictionary<string, int>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly HashSet<string> triggers = new HashSet<string>();
 
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
         public void SetInteger(string name, int value) => ints[name] = value;
         public int GetInteger(string name) => ints.TryGetValue(name, out int v) ? v : 0;
-        public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
-        public void SetTrigger(string name) => triggers.Add(name);
-        public void ResetTrigger(string name) => triggers.Remove(name);
 
-        // For the host (not Unity's API): whether a trigger is set and not yet reset.
-        public bool GetTrigger(string name) => triggers.Contains(name);
+        public void SetTrigger(string name) => triggers.Add(name);
     }
 }

@@ -36,11 +36,10 @@ namespace UnityEngine
         static HashSet<string> now = new HashSet<string>(), before = new HashSet<string>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
-        public static Vector3 mousePosition { get; set; }
+        public static Vector3 mousePosition { get; }
 
         public static void SetButton(string name, bool down) => Set(name, down);
         public static void SetKey(KeyCode key, bool down) => Set("key " + key, down);
-        public static void SetMouseButton(int button, bool down) => Set("mouse " + button, down);
         public static void SetAxis(string name, float value) => axes[name] = value;
         static void Set(string name, bool down) => _ = down ? set.Add(name) : set.Remove(name);
 
@@ -61,7 +60,7 @@ namespace UnityEngine
 
     public static class GUI
     {
-        // Texts boxed in the current frame's OnGUI.
+        // Texts boxed in the current frame's OnGUI; nothing is drawn.
         public static readonly List<string> Boxes = new List<string>();
 
         public static void Box(Rect position, string text) => Boxes.Add(text);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's AudioSource and AudioClip (no registry serves UnityEngine): nothing sounds; plays are counted so a host can see them.
+// Stand-in for Unity's AudioSource and AudioClip (no registry serves UnityEngine): plays are recorded, nothing sounds.
 namespace UnityEngine
 {
     public class AudioClip : Object
@@ -13,26 +13,11 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float pitch = 1f;
+        // How often it was played: the record of what would have sounded.
+        public int plays;
 
-        // For the host (not Unity's API): how many times this source was asked to sound, and the last clip.
-        [field: System.NonSerialized] public int playCount { get; private set; }
-        [field: System.NonSerialized] public AudioClip lastPlayedClip { get; private set; }
+        public void Play() => plays++;
 
-        // Sounds end at once: nothing is ever playing.
-        public bool isPlaying => false;
-
-        public void Play() => Sound(clip);
-
-        public void PlayOneShot(AudioClip oneShot) => Sound(oneShot);
-
-        // Like Unity, a disabled or inactive source, or a missing clip, makes no sound.
-        void Sound(AudioClip c)
-        {
-            if (c != null && enabled && gameObject.activeInHierarchy)
-            {
-                playCount++;
-                lastPlayedClip = c;
-            }
-        }
+        public void PlayOneShot(AudioClip oneShot) => plays++;
     }
 }

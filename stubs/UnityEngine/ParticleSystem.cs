@@ -11,7 +11,6 @@ namespace UnityEngine
             public Vector3 position;
             public Vector3 velocity;
             public float remainingLifetime;
-            public float startLifetime;
             public uint randomSeed;
         }
 
@@ -20,11 +19,11 @@ namespace UnityEngine
         public float startLifetime = 5f;
         public float startSpeed = 5f;
         public bool loop = true;
-        public bool playOnAwake = true;
-        public int maxParticles = 1000;
         // Particles emitted at the start of each cycle (Unity's burst at time 0).
         public int burst;
 
+        // Unity's default limit of live particles.
+        const int MaxParticles = 1000;
         // Particles draw from their own generator, as in Unity, leaving UnityEngine.Random's sequence to the game.
         static readonly System.Random directions = new System.Random(1);
         static uint nextSeed = 1;
@@ -41,7 +40,7 @@ namespace UnityEngine
         public void Emit(int count)
         {
             Vector3 origin = transform.position;
-            for (int i = 0; i < count && particles.Count < maxParticles; i++)
+            for (int i = 0; i < count && particles.Count < MaxParticles; i++)
             {
                 // Uniform direction on the unit sphere.
                 float z = (float)directions.NextDouble() * 2f - 1f;
@@ -53,7 +52,6 @@ namespace UnityEngine
                     position = origin,
                     velocity = dir * startSpeed,
                     remainingLifetime = startLifetime,
-                    startLifetime = startLifetime,
                     randomSeed = nextSeed++
                 });
             }
@@ -135,18 +133,16 @@ namespace UnityEngine
         public void SetParticles(Particle[] from, int size)
         {
             particles.Clear();
-            for (int i = 0; i < size && i < from.Length && i < maxParticles; i++)
+            for (int i = 0; i < size && i < from.Length && i < MaxParticles; i++)
             {
                 particles.Add(from[i]);
             }
         }
 
+        // Plays on awake, as Unity's default.
         internal override void OnEngineAwake()
         {
-            if (playOnAwake)
-            {
-                Play(false);
-            }
+            Play(false);
         }
 
         internal override void OnEngineFrame()

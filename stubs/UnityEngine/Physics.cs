@@ -5,16 +5,14 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        internal bool Usable => enabled && !destroyed && go.Live;
+        internal bool Usable => !destroyed && go.Live;
     }
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
         // The AABB of the box's 8 corners through the full world transform (an affine map: center +- the three half-edge vectors).
@@ -23,10 +21,10 @@ namespace UnityEngine
             get
             {
                 Transform t = transform;
-                Vector3 c = t.TransformPoint(center), half = size * 0.5f;
-                Vector3 ax = t.TransformPoint(center + new Vector3(half.x, 0, 0)) - c;
-                Vector3 ay = t.TransformPoint(center + new Vector3(0, half.y, 0)) - c;
-                Vector3 az = t.TransformPoint(center + new Vector3(0, 0, half.z)) - c;
+                Vector3 c = t.TransformPoint(Vector3.zero), half = size * 0.5f;
+                Vector3 ax = t.TransformPoint(new Vector3(half.x, 0, 0)) - c;
+                Vector3 ay = t.TransformPoint(new Vector3(0, half.y, 0)) - c;
+                Vector3 az = t.TransformPoint(new Vector3(0, 0, half.z)) - c;
                 var extents = new Vector3(Abs(ax.x) + Abs(ay.x) + Abs(az.x), Abs(ax.y) + Abs(ay.y) + Abs(az.y), Abs(ax.z) + Abs(ay.z) + Abs(az.z));
                 return new Bounds(c, extents * 2);
             }
@@ -53,9 +51,6 @@ namespace UnityEngine
     {
         public Vector3 point;
         public float distance;
-        public Collider collider;
-
-        public Transform transform => collider?.transform;
     }
 
     public struct LayerMask
@@ -140,7 +135,7 @@ namespace UnityEngine
                 if (Enter(ray, c.bounds, out float t) && t <= maxDistance && (!found || t < hitInfo.distance))
                 {
                     found = true;
-                    hitInfo = new RaycastHit { point = ray.GetPoint(t), distance = t, collider = c };
+                    hitInfo = new RaycastHit { point = ray.GetPoint(t), distance = t };
                 }
             }
             return found;

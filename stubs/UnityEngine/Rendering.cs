@@ -3,18 +3,10 @@ namespace UnityEngine
 {
     public class Texture : Object
     {
-        public int width;
-        public int height;
     }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
-
         public Texture2D(string name)
         {
             this.name = name;

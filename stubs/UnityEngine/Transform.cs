@@ -32,7 +32,6 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
-        public Transform root => parentT is null ? this : parentT.root;
         public Transform parent { get => parentT; set => SetParent(value, true); }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];

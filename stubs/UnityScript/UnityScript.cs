@@ -35,8 +35,6 @@ namespace UnityScript.Lang
 
         public static int parseInt(float value) => (int)value;
 
-        public static int parseInt(double value) => (int)value;
-
         public static int parseInt(int value) => value;
     }
 
