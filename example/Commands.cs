@@ -97,6 +97,12 @@ public class Commands : IDisposable
             output.WriteLine("click: no active " + path + " with " + method);
             return;
         }
+        Selectable button = go.GetComponent<Selectable>();
+        if (button && !button.IsInteractable())
+        {
+            output.WriteLine("click: " + path + " is not interactable");
+            return;
+        }
         (MonoBehaviour target, MethodInfo m) = Target(go, method, arg);
         Type type = arg == null ? null : m.GetParameters()[0].ParameterType;
         m.Invoke(target, arg == null ? new object[0] : new[] { type.IsEnum ? Enum.Parse(type, arg, true)

@@ -76,7 +76,6 @@ public static class Scenes
 
         GameObject crate = Obj("Destructable", null, typeof(BoxCollider), typeof(scriptActiveObject), typeof(scriptInventory));
         Tagged(crate, "Destructable", "Default");
-        crate.GetComponent<scriptActiveObject>().stationary = true;
         crate.GetComponent<scriptInventory>().maxHealth = 3;
         crate.GetComponent<scriptInventory>().itemPrototype = item;
         crate.GetComponent<scriptInventory>().inventory = new List<InventoryItem> { Stock(ItemType.Monies, 20), Stock(ItemType.HealthPotion, 1) };

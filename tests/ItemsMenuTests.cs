@@ -205,20 +205,22 @@ public class ItemsMenuTests
         game.Run("click \"Spells/" + tome.getName() + "\" Memorize");
         Assert.True(Logged(game, "You do not have enough Ether to learn that spell.\nNeeded: " + tome.getEtherCost() + ", Have: 0"));
         typeof(scriptPlayer).GetField("ether", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, tome.getEtherCost() + 4);
-        game.Run("click \"Spells/" + tome.getName() + "\" Memorize");
+        game.Run("frames 3", "click \"Spells/" + tome.getName() + "\" Memorize");
         Assert.Equal(4, scriptPlayer.GetEther());
         Assert.Same(tome, wizard.getMemorizedSpells().Last());
         Assert.Equal(new[] { ItemType.HealthPotion, ItemType.EnergyPotion, ItemType.Spell }, inventory.Select(i => i.type));
 
         // what is equipped stays equipped when a potion before it in the inventory runs out
-        game.Run("click \"Spells/" + tome.getName() + "\" Equip", "click \"Items/Health Potion\" Use");
+        game.Run("frames 3", "click \"Spells/" + tome.getName() + "\" Equip", "frames 3");
+        Advance(game, -1); // to the inventory page
+        game.Run("click \"Items/Health Potion\" Use");
         Ready(game);
         Assert.Same(tome, wizard.getSelectedSpell());
         Press(game, "Inventory");
         game.Run("click \"Items/" + scroll.getName() + "\" Equip");
         Assert.True(Logged(game, "You have equipped " + scroll.getName() + "."));
         int energy = wizard.getEnergy();
-        game.Run("click \"Items/Well Done Steak\" Use");
+        game.Run("frames 3", "click \"Items/Well Done Steak\" Use");
         for (int cast = 1; cast <= 2; cast++)
         {
             Ready(game);
@@ -243,7 +245,7 @@ public class ItemsMenuTests
         wizard.AddItem(ItemType.KoboldGrease, 1, false);
         wizard.AddItem(ItemType.SplintMail, 1, false);
         Press(game, "Inventory");
-        game.Run("click \"Items/Kobold Grease\" Drop", "click \"Items/Splint Mail\" Drop");
+        game.Run("click \"Items/Kobold Grease\" Drop", "frames 3", "click \"Items/Splint Mail\" Drop");
         Press(game, "Inventory");
         game.Run("frames 20");
         var grease = FloorItems().Except(lying).Single(i => i.type == ItemType.KoboldGrease);

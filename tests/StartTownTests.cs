@@ -104,13 +104,13 @@ public class StartTownTests
 
             // Training: Health Up for 50 ether, then owned and its follower offered.
             Assert.Equal(new[] { "Health Up", "Energy Up" }, Entries("Upgrades"));
-            game.Run("click \"Health Up\" Buy", "frames 1", "click Yes GetClicked", "frames 20");
+            game.Run("axis AdvanceMenu 1", "frames 1", "axis AdvanceMenu 0", "frames 10", "click \"Health Up\" Buy", "frames 1", "click Yes GetClicked", "frames 20");
             Assert.True(scriptPlayer.HasUpgrade(Upgrades.HealthUp1));
             Assert.Equal(10, scriptPlayer.GetEther());
             Assert.Equal("10", Tracker("Ether"));
             Assert.Contains("Health Up 2", Entries("Upgrades"));
 
-            game.Run("click HeadToTheDungeon HeadToTheDungeon", "frames 90");
+            game.Run("click TownMenu HeadToTheDungeon", "frames 90");
             Assert.Equal("Town", Application.loadedLevelName);
             game.Run("frames 20");
             Assert.Equal("Generator", Application.loadedLevelName);

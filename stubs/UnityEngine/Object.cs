@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -115,17 +116,22 @@ namespace UnityEngine
             {
                 ((Behaviour)to).enabledField = b.enabled;
             }
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             {
-                bool engine = t.Assembly == typeof(Object).Assembly;
-                foreach (FieldInfo f in t.GetFields(flags))
+                CopyDeclaredFields(t, from, to, map);
+            }
+        }
+
+        static void CopyDeclaredFields(Type t, object from, object to, Dictionary<Object, Object> map)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            bool engine = t.Assembly == typeof(Object).Assembly;
+            foreach (FieldInfo f in t.GetFields(flags))
+            {
+                bool visible = engine || f.IsPublic || f.IsDefined(typeof(SerializeField), true);
+                if (visible && !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && Serializable(f.FieldType))
                 {
-                    bool visible = engine || f.IsPublic || f.IsDefined(typeof(SerializeField), true);
-                    if (visible && !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && Serializable(f.FieldType))
-                    {
-                        f.SetValue(to, CopyValue(f.GetValue(from), map));
-                    }
+                    f.SetValue(to, CopyValue(f.GetValue(from), map));
                 }
             }
         }
@@ -149,7 +155,8 @@ namespace UnityEngine
                 && !typeof(Delegate).IsAssignableFrom(t);
         }
 
-        // Arrays and lists are new containers; Objects inside the cloned hierarchy point at their copies; anything else is shared.
+        // Arrays and lists are new containers; Objects inside the cloned hierarchy point at their copies; a [Serializable] class
+        // is copied by value (its serialized fields only, as Unity's serializer does); anything else is shared.
         static object CopyValue(object value, Dictionary<Object, Object> map)
         {
             if (value is Object o)
@@ -171,6 +178,17 @@ namespace UnityEngine
                 foreach (object item in list)
                 {
                     result.Add(CopyValue(item, map));
+                }
+                return result;
+            }
+            if (value != null && value.GetType().IsClass && !(value is string) && Serializable(value.GetType()))
+            {
+                Type type = value.GetType();
+                object result = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
+                for (Type t = type; t != typeof(object); t = t.BaseType)
+                {
+                    CopyDeclaredFields(t, value, result, map);
                 }
                 return result;
             }
