@@ -13,8 +13,6 @@ public class CombatTests
     static object Static(Type type, string name, params object[] args) =>
         type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
 
-    static (int x, int z) Tile(Transform t) => (Mathf.RoundToInt(t.position.x), Mathf.RoundToInt(t.position.z));
-
     // Floor 1 of seed 3 (the player stands in an open room, facing north) with the generated enemies taken away,
     // so that only the enemies a test places act.
     static Game Floor(out scriptWizard me)
@@ -22,7 +20,7 @@ public class CombatTests
         Game game = Game.Dungeon(3);
         foreach (GameObject enemy in Host.AllObjects().Where(g => g.GetComponent<scriptAIController>()).ToList())
         {
-            game.Level.updateLevelMovingObjects(Tile(enemy.transform).x, Tile(enemy.transform).z, null);
+            game.Level.updateLevelMovingObjects(Game.Tile(enemy.transform).x, Game.Tile(enemy.transform).y, null);
             game.Level.UnregisterEnemy(enemy.transform);
             UnityEngine.Object.Destroy(enemy);
         }
@@ -35,7 +33,7 @@ public class CombatTests
     static scriptWizard Place(Game game, string name, int dx, int dz)
     {
         Transform prefab = game.Level.enemiesPerLevel.SelectMany(l => l.LevelEnemies).First(t => t.name == name);
-        int x = Tile(game.Player.transform).x + dx, z = Tile(game.Player.transform).z + dz;
+        int x = Game.Tile(game.Player.transform).x + dx, z = Game.Tile(game.Player.transform).y + dz;
         Assert.True(game.Level.CanMoveTo(x, z), "tile " + x + "," + z + " is not free");
         Transform enemy = (Transform)UnityEngine.Object.Instantiate(prefab, new Vector3(x, 0, z), prefab.rotation);
         game.Level.updateLevelMovingObjects(x, z, enemy);
@@ -114,7 +112,7 @@ public class CombatTests
         game.Until(() => kobold.tag == "Corpse", 300);
         Assert.Contains("Kobold has been slain.", Log(game));
         Assert.Empty(kobold.getInventory());
-        Assert.Contains(Host.AllObjects(), g => g.activeInHierarchy && g.GetComponent<scriptItem>() && Tile(g.transform) == Tile(kobold.transform));
+        Assert.Contains(Host.AllObjects(), g => g.activeInHierarchy && g.GetComponent<scriptItem>() && Game.Tile(g.transform) == Game.Tile(kobold.transform));
 
         // the death effect's orbs fly to the player and give it the XP; the level up is logged on the next turn
         scriptPlayer player = game.Player.GetComponent<scriptPlayer>();

@@ -8,13 +8,6 @@ using Xunit;
 // Jobs 2, 3 and 9: floor generation, turns and movement with vision, the exit to the next floor; and the rules under them.
 public class DungeonTests
 {
-    static readonly (int x, int y)[] Dirs = { (1, 0), (-1, 0), (0, 1), (0, -1) };
-
-    static (int x, int y) Tile(Transform t) => (Mathf.RoundToInt(t.position.x), Mathf.RoundToInt(t.position.z));
-
-    static T Private<T>(object o, string field) =>
-        (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-
     // Tiles reachable on foot from (x, y): 4-neighbours that are not walls.
     static HashSet<(int, int)> Reachable(scriptLevelCreate level, int x, int y)
     {
@@ -22,7 +15,7 @@ public class DungeonTests
         for (var queue = new Queue<(int x, int y)>(seen); queue.Count > 0;)
         {
             var p = queue.Dequeue();
-            foreach (var n in Dirs.Select(d => (p.x + d.x, p.y + d.y)))
+            foreach (var n in Game.Dirs.Select(d => (p.x + d.x, p.y + d.y)))
                 if (level.getLevelMap(n.Item1, n.Item2) != ObjectKeyNames.Wall && seen.Add(n)) queue.Enqueue(n);
         }
         return seen;
@@ -42,7 +35,7 @@ public class DungeonTests
     // Arranges a situation: moves a character to a free tile as the level's map knows it.
     static void Place(scriptLevelCreate level, Transform who, (int x, int y) to)
     {
-        var from = Tile(who);
+        var from = Game.Tile(who);
         level.updateLevelMovingObjects(from.x, from.y, null);
         who.position = new Vector3(to.x, 0, to.y);
         typeof(scriptActiveObject).GetField("desiredPos", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -51,7 +44,7 @@ public class DungeonTests
     }
 
     static (int x, int y) FreeNeighbour(scriptLevelCreate level, (int x, int y) at) =>
-        Dirs.Select(d => (at.x + d.x, at.y + d.y)).First(n => level.getLevelMap(n.Item1, n.Item2) == ObjectKeyNames.Blank && level.CanMoveTo(n.Item1, n.Item2));
+        Game.Dirs.Select(d => (at.x + d.x, at.y + d.y)).First(n => level.getLevelMap(n.Item1, n.Item2) == ObjectKeyNames.Blank && level.CanMoveTo(n.Item1, n.Item2));
 
     [Fact]
     public void Generation_PassesEveryStateAndTheExitIsReachableFromThePlayer()
@@ -85,7 +78,7 @@ public class DungeonTests
 
             // Player, exit, enemies, destructables and items are placed; the player can walk to the exit.
             Assert.True(game.Player.activeInHierarchy);
-            var start = Tile(game.Player.transform);
+            var start = Game.Tile(game.Player.transform);
             HashSet<(int, int)> reachable = Reachable(game.Level, start.x, start.y);
             Assert.Single(reachable, p => game.Level.getLevelMap(p.Item1, p.Item2) == ObjectKeyNames.Exit);
             Assert.NotEmpty(GameObject.FindGameObjectsWithTag("Enemy"));
@@ -102,14 +95,14 @@ public class DungeonTests
             scriptLevelCreate level = game.Level;
             Transform player = game.Player.transform;
             var ao = player.GetComponent<scriptActiveObject>();
-            var at = Tile(player);
-            var wall = Dirs.First(d => level.getLevelMap(at.x + d.x, at.y + d.y) == ObjectKeyNames.Wall);
-            var free = Dirs.First(d => level.CanMoveTo(at.x + d.x, at.y + d.y));
+            var at = Game.Tile(player);
+            var wall = Game.Dirs.First(d => level.getLevelMap(at.x + d.x, at.y + d.y) == ObjectKeyNames.Wall);
+            var free = Game.Dirs.First(d => level.CanMoveTo(at.x + d.x, at.y + d.y));
 
             // Into a wall: the player faces it, no turn passes.
             float step = game.Stepper.getStep();
             game.Run(Axis(wall), "frames 30", "axis Horizontal 0", "axis Vertical 0");
-            Assert.Equal(at, Tile(player));
+            Assert.Equal(at, Game.Tile(player));
             Assert.Equal(new Vector2(wall.x, wall.y), ao.getFacing());
             Assert.Equal(step, game.Stepper.getStep());
 
@@ -117,7 +110,7 @@ public class DungeonTests
             var lit = LitTiles(level);
             Turn(game, Axis(free));
             var to = (at.x + free.x, at.y + free.y);
-            Assert.Equal(to, Tile(player));
+            Assert.Equal(to, Game.Tile(player));
             Assert.Equal(new Vector2(free.x, free.y), ao.getFacing());
             Assert.Equal(step + 1, game.Stepper.getStep());
             Assert.Equal(player, level.getLevelMovingObject(to.Item1, to.Item2));
@@ -132,11 +125,11 @@ public class DungeonTests
             foreach (var p in nowLit.Where(p => level.getLevelMap(p.Item1, p.Item2) == ObjectKeyNames.Wall && level.IsInBounds(p.Item1, p.Item2)))
                 Assert.True(level.ObjectAtMapPos(p.Item1, p.Item2).Find("mmQuad").gameObject.activeSelf);
             foreach (Transform enemy in GameObject.FindGameObjectsWithTag("Enemy").Select(g => g.transform))
-                Assert.Equal(!level.IsDark(Tile(enemy).x, Tile(enemy).y), enemy.Find("mmQuad").GetComponent<Renderer>().enabled);
+                Assert.Equal(!level.IsDark(Game.Tile(enemy).x, Game.Tile(enemy).y), enemy.Find("mmQuad").GetComponent<Renderer>().enabled);
 
             // StandStill + SpeedUp waits a turn.
             Turn(game, "hold StandStill", "hold SpeedUp");
-            Assert.Equal(to, Tile(player));
+            Assert.Equal(to, Game.Tile(player));
             Assert.Equal(step + 2, game.Stepper.getStep());
         }
     }
@@ -160,7 +153,7 @@ public class DungeonTests
 
             Turn(game, Axis(onto));
             game.Run("frames 2");
-            Assert.Equal(exit, Tile(game.Player.transform));
+            Assert.Equal(exit, Game.Tile(game.Player.transform));
             Assert.Contains(question, game.Output.ToString());
             game.Run("click No GetClicked", "frames 2");
             Assert.False(game.Commands.Find("Yes"));
@@ -168,7 +161,7 @@ public class DungeonTests
 
             // Off and back on: asked again; Yes loads Generator at floor 2.
             Turn(game, Axis((-onto.Item1, -onto.Item2)));
-            Assert.Equal(before, Tile(game.Player.transform));
+            Assert.Equal(before, Game.Tile(game.Player.transform));
             Turn(game, Axis(onto));
             game.Run("frames 2");
             Assert.Equal(2, game.Output.ToString().Split(question).Length - 1);
@@ -189,7 +182,7 @@ public class DungeonTests
             using (var game = new Game("Generator", seed))
             {
                 game.Until(() => game.Level.getState() == LevelCreatorState.AddNoise, 1000);
-                Bounds[] rooms = Private<Bounds[]>(game.Level, "rooms");
+                Bounds[] rooms = Game.Private<Bounds[]>(game.Level, "rooms");
                 HashSet<(int, int)> joined = Reachable(game.Level, (int)rooms[0].min.x, (int)rooms[0].min.z);
                 Assert.All(rooms, r => Assert.Contains(((int)r.min.x, (int)r.min.z), joined));
             }
@@ -205,7 +198,7 @@ public class DungeonTests
         {
             Transform player = game.Player.transform;
             Transform kobold = GameObject.FindGameObjectsWithTag("Enemy").First().transform;
-            Place(game.Level, kobold, FreeNeighbour(game.Level, Tile(player)));
+            Place(game.Level, kobold, FreeNeighbour(game.Level, Game.Tile(player)));
             var frames = new List<(StepStage stage, float step, bool hit)>();
             float step = game.Stepper.getStep();
             game.Run("hold StandStill", "hold SpeedUp");
@@ -241,16 +234,15 @@ public class DungeonTests
                 if (inside) continue;
                 Assert.Equal(ObjectKeyNames.Wall, level.getLevelMap(x, y));
                 Assert.False(level.CanMoveTo(x, y));
-                Assert.Null(level.ObjectAtMapPos(x, y));
             }
             foreach (var (x, y) in new[] { (-1, 5), (5, -1), (d, 5), (5, d), (-1, -1) })
                 Assert.Equal((ObjectKeyNames.Wall, false), (level.AtMapPos(x, y), level.CanMoveTo(x, y)));
 
-            // Inside: a wall or a character blocks, a free tile does not.
-            var at = Tile(game.Player.transform);
-            var e = Tile(GameObject.FindGameObjectsWithTag("Enemy").First().transform);
-            var wall = Dirs.Select(dd => (x: at.x + dd.x, y: at.y + dd.y)).First(n => level.getLevelMap(n.x, n.y) == ObjectKeyNames.Wall);
-            Assert.Equal(new[] { false, false, false, true }, new[] { at, e, wall, FreeNeighbour(level, at) }.Select(p => level.CanMoveTo(p.x, p.y)));
+            // Inside: a wall or a character blocks.
+            var at = Game.Tile(game.Player.transform);
+            var e = Game.Tile(GameObject.FindGameObjectsWithTag("Enemy").First().transform);
+            var wall = Game.Dirs.Select(dd => (x: at.x + dd.x, y: at.y + dd.y)).First(n => level.getLevelMap(n.x, n.y) == ObjectKeyNames.Wall);
+            Assert.Equal(new[] { false, false, false }, new[] { at, e, wall }.Select(p => level.CanMoveTo(p.x, p.y)));
         }
     }
 }

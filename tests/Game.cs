@@ -54,6 +54,13 @@ public sealed class Game : IDisposable
         }
     }
 
+    public static readonly (int x, int y)[] Dirs = { (1, 0), (-1, 0), (0, 1), (0, -1) };
+
+    public static (int x, int y) Tile(Transform t) => (Mathf.RoundToInt(t.position.x), Mathf.RoundToInt(t.position.z));
+
+    public static T Private<T>(object o, string field) =>
+        (T)o.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+
     public void Dispose()
     {
         Commands.Dispose();

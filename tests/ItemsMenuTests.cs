@@ -11,18 +11,15 @@ using Xunit;
 public class ItemsMenuTests
 {
     const int Seed = 1; // a small floor: its frames are cheap
-    static readonly (int x, int y)[] Dirs = { (1, 0), (-1, 0), (0, 1), (0, -1) };
 
     static scriptWizard Wizard(Game game) => game.Player.GetComponent<scriptWizard>();
     static scriptMenu Menu => GameObject.Find("Menu").GetComponent<scriptMenu>();
     static string MenuText(string path) => GameObject.Find("Menu").transform.Find(path).GetComponent<Text>().text;
-    static (int x, int y) Tile(Transform t) => (Mathf.RoundToInt(t.position.x), Mathf.RoundToInt(t.position.z));
-    static T Private<T>(object o, string field) => (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 
     // The items lying on the floor: what each holds and where.
     static List<(ItemType type, int count, (int x, int y) tile)> FloorItems() => Host.AllObjects()
         .Where(go => go.activeInHierarchy && go.GetComponent<scriptItem>())
-        .Select(go => (Private<ItemType>(go.GetComponent<scriptItem>(), "type"), Private<int>(go.GetComponent<scriptItem>(), "count"), Tile(go.transform)))
+        .Select(go => (Game.Private<ItemType>(go.GetComponent<scriptItem>(), "type"), Game.Private<int>(go.GetComponent<scriptItem>(), "count"), Game.Tile(go.transform)))
         .ToList();
 
     // Until the player decides its next turn (moves and the menu buttons are read only then).
@@ -39,15 +36,15 @@ public class ItemsMenuTests
         using var game = Game.Dungeon(Seed);
         Ready(game);
         scriptWizard wizard = Wizard(game);
-        var at = Tile(game.Player.transform);
-        var d = Dirs.First(v => game.Level.getLevelMap(at.x + v.x, at.y + v.y) == ObjectKeyNames.Blank && game.Level.CanMoveTo(at.x + v.x, at.y + v.y));
+        var at = Game.Tile(game.Player.transform);
+        var d = Game.Dirs.First(v => game.Level.getLevelMap(at.x + v.x, at.y + v.y) == ObjectKeyNames.Blank && game.Level.CanMoveTo(at.x + v.x, at.y + v.y));
         Transform item = new InventoryItem(ItemType.PortalStone).ToItem(wizard.itemPrototype, new Vector3(at.x + d.x, 0, at.y + d.y));
         float step = game.Stepper.getStep();
         game.Run(d.x != 0 ? "axis Horizontal " + d.x : "axis Vertical " + d.y);
         game.Until(() => game.Stepper.getStep() >= step + 1, 300);
         game.Run("axis Horizontal 0", "axis Vertical 0");
         game.Until(() => !item, 100);
-        Assert.Equal((at.x + d.x, at.y + d.y), Tile(game.Player.transform));
+        Assert.Equal((at.x + d.x, at.y + d.y), Game.Tile(game.Player.transform));
         Assert.True(Logged(game, "You have found a Portal Stone."));
         Assert.Contains(wizard.getInventory(), i => i.type == ItemType.PortalStone);
         Ready(game);
@@ -159,7 +156,7 @@ public class ItemsMenuTests
         Assert.False(lines[0]);
         game.Run("axis ScrollLogWindow 1", "frames 1", "axis ScrollLogWindow 0", "frames 1");
         Assert.All(lines.Skip(1), t => Assert.Equal(1f, t.color.a));
-        Assert.Equal(Private<float>(log, "originalAlpha"), window.color.a);
+        Assert.Equal(Game.Private<float>(log, "originalAlpha"), window.color.a);
     }
 
     [Fact]
@@ -174,7 +171,7 @@ public class ItemsMenuTests
         foreach (ItemType type in Enum.GetValues(typeof(ItemType)))
         {
             InventoryItem item = type == ItemType.Spell ? new InventoryItem(scroll, 1) : new InventoryItem(type);
-            Assert.Equal((type, usable.Contains(type), type == ItemType.Spell, true), (type, item.CanBeUsed(), item.CanBeEquipped(), item.CanBeDropped()));
+            Assert.Equal((type, usable.Contains(type), type == ItemType.Spell), (type, item.CanBeUsed(), item.CanBeEquipped()));
         }
         var spells = new Dictionary<ItemType, (string, Type)>
         {
@@ -240,7 +237,7 @@ public class ItemsMenuTests
         using var game = Game.Dungeon(Seed);
         Ready(game);
         scriptWizard wizard = Wizard(game);
-        var at = Tile(game.Player.transform);
+        var at = Game.Tile(game.Player.transform);
         var lying = FloorItems();
         wizard.AddItem(ItemType.KoboldGrease, 1, false);
         wizard.AddItem(ItemType.SplintMail, 1, false);

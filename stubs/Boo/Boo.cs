@@ -22,7 +22,7 @@ namespace Boo.Lang.Runtime
 
         public static string op_Addition(string lhs, object rhs) => (lhs ?? "") + Convert.ToString(rhs, CultureInfo.InvariantCulture);
 
-        // Boo's ==: null-safe Equals, with numbers of different types compared by value.
+        // Boo's ==: null-safe Equals.
         public static bool EqualityOperator(object lhs, object rhs)
         {
             if (ReferenceEquals(lhs, rhs))
@@ -37,24 +37,7 @@ namespace Boo.Lang.Runtime
             {
                 return lhs.Equals(null);
             }
-            if (IsNumber(lhs) && IsNumber(rhs))
-            {
-                return Convert.ToDouble(lhs, CultureInfo.InvariantCulture) == Convert.ToDouble(rhs, CultureInfo.InvariantCulture);
-            }
             return lhs.Equals(rhs);
-        }
-
-        static bool IsNumber(object o)
-        {
-            switch (Type.GetTypeCode(o.GetType()))
-            {
-                case TypeCode.SByte: case TypeCode.Byte: case TypeCode.Int16: case TypeCode.UInt16:
-                case TypeCode.Int32: case TypeCode.UInt32: case TypeCode.Int64: case TypeCode.UInt64:
-                case TypeCode.Single: case TypeCode.Double: case TypeCode.Decimal:
-                    return !o.GetType().IsEnum;
-                default:
-                    return false;
-            }
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for UnityScript's runtime library (no registry serves UnityScript.Lang): parseInt and GetTypeOf as converted UnityScript code calls them.
 using System;
+using System.Text.RegularExpressions;
 
 namespace UnityScript.Lang
 {
@@ -8,29 +9,8 @@ namespace UnityScript.Lang
         // Like JavaScript's parseInt: the leading integer after optional spaces and sign; 0 when there is none.
         public static int parseInt(string value)
         {
-            if (value == null)
-            {
-                return 0;
-            }
-            int i = 0;
-            while (i < value.Length && char.IsWhiteSpace(value[i]))
-            {
-                i++;
-            }
-            bool negative = false;
-            if (i < value.Length && (value[i] == '-' || value[i] == '+'))
-            {
-                negative = value[i] == '-';
-                i++;
-            }
-            long n = 0;
-            while (i < value.Length && value[i] >= '0' && value[i] <= '9' && n <= int.MaxValue)
-            {
-                n = n * 10 + (value[i] - '0');
-                i++;
-            }
-            n = negative ? -n : n;
-            return (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, n));
+            Match number = Regex.Match(value ?? "", @"^\s*[-+]?\d+");
+            return number.Success ? int.Parse(number.Value) : 0;
         }
 
         public static int parseInt(float value) => (int)value;
