@@ -23,13 +23,10 @@ public sealed class Game : IDisposable
         Commands.Report();
     }
 
-    // Generator at its first floor, generated and playing.
+    // Generator at its first floor, generated and playing, after the start screen's first frame has reset the run.
     public static Game Dungeon(int seed = 1)
     {
-        scriptLevelCreate.ResetFloorNumber();
-        scriptPlayer.UnloadPlayer();
-        Spell.identified = null;
-        SpellLanguage.ReInitLanguage();
+        using (var start = new Game("StartScreen")) start.Commands.Frames(1);
         var game = new Game("Generator", seed);
         game.Until(() => game.Stepper.getGameState() == GameState.Playing, 5000);
         return game;
@@ -64,6 +61,7 @@ public sealed class Game : IDisposable
     public void Dispose()
     {
         Commands.Dispose();
+        Host.LoadScene("StartScreen"); // this game's scene goes now: its player saves itself into scriptPlayer's statics here, not in the next test
         Assert.Empty(Host.Errors);
     }
 }
