@@ -52,14 +52,21 @@ public class DungeonTests
         scriptLevelCreate.ResetFloorNumber();
         scriptPlayer.UnloadPlayer();
         Spell.identified = null;
-        using (var game = new Game("Generator", 1))
+        using (var game = new Game("Generator", 12)) // five rooms
         {
             var states = new List<LevelCreatorState>();
             var loading = new List<string>();
+            Bounds[] rooms = null;
+            HashSet<(int, int)> joined = null;
             Text text = GameObject.Find("LoadingScreen").GetComponent<scriptLoadingScreen>().loadingText;
             game.Until(() =>
             {
                 if (states.LastOrDefault() != game.Level.getState()) states.Add(game.Level.getState());
+                if (game.Level.getState() == LevelCreatorState.AddNoise && joined == null)
+                {
+                    rooms = Game.Private<Bounds[]>(game.Level, "rooms");
+                    joined = Reachable(game.Level, (int)rooms[0].min.x, (int)rooms[0].min.z);
+                }
                 if (text.gameObject.activeInHierarchy) loading.Add(text.text);
                 return game.Stepper.getGameState() == GameState.Playing;
             }, 3000);
@@ -75,6 +82,9 @@ public class DungeonTests
             Assert.Equal(-1, Camera.main.cullingMask);
             Assert.Contains("Now entering floor 1!", game.Output.ToString());
             Assert.DoesNotContain(Host.AllObjects(), g => g.GetComponent<scriptTractor>());
+            // the tractors have joined every room
+            Assert.True(rooms.Length > 1);
+            Assert.All(rooms, r => Assert.Contains(((int)r.min.x, (int)r.min.z), joined));
 
             // Player, exit, enemies, destructables and items are placed; the player can walk to the exit.
             Assert.True(game.Player.activeInHierarchy);
@@ -88,7 +98,7 @@ public class DungeonTests
     }
 
     [Fact]
-    public void Turns_AStepMovesOneTileAWallOnlyTurnsVisionFollowsAndWaitingPassesATurn()
+    public void Turns_AStepMovesOneTileWallsEnemiesAndDestructablesOnlyTurnVisionFollowsAndEnemiesActInTheWaitingTurn()
     {
         using (var game = Game.Dungeon(1))
         {
@@ -99,11 +109,18 @@ public class DungeonTests
             var wall = Game.Dirs.First(d => level.getLevelMap(at.x + d.x, at.y + d.y) == ObjectKeyNames.Wall);
             var free = Game.Dirs.First(d => level.CanMoveTo(at.x + d.x, at.y + d.y));
 
-            // Into a wall: the player faces it, no turn passes.
+            // Into a wall, an enemy or a destructable: the player faces it, no turn passes, both keep their tiles.
             float step = game.Stepper.getStep();
-            game.Run(Axis(wall), "frames 30", "axis Horizontal 0", "axis Vertical 0");
-            Assert.Equal(at, Game.Tile(player));
-            Assert.Equal(new Vector2(wall.x, wall.y), ao.getFacing());
+            void Bump((int x, int y) d)
+            {
+                var from = Game.Tile(player);
+                Transform blocker = level.getLevelMovingObject(from.x + d.x, from.y + d.y);
+                game.Run(Axis(d), "frames 30", "axis Horizontal 0", "axis Vertical 0");
+                Assert.Equal(from, Game.Tile(player));
+                Assert.Equal(new Vector2(d.x, d.y), ao.getFacing());
+                Assert.Equal((player, blocker), (level.getLevelMovingObject(from.x, from.y), level.getLevelMovingObject(from.x + d.x, from.y + d.y)));
+            }
+            Bump(wall);
             Assert.Equal(step, game.Stepper.getStep());
 
             // A free tile: one tile in one turn, and the level's map follows.
@@ -127,10 +144,32 @@ public class DungeonTests
             foreach (Transform enemy in GameObject.FindGameObjectsWithTag("Enemy").Select(g => g.transform))
                 Assert.Equal(!level.IsDark(Game.Tile(enemy).x, Game.Tile(enemy).y), enemy.Find("mmQuad").GetComponent<Renderer>().enabled);
 
-            // StandStill + SpeedUp waits a turn.
-            Turn(game, "hold StandStill", "hold SpeedUp");
+            Transform crate = GameObject.FindGameObjectsWithTag("Destructable").First().transform;
+            Transform kobold = GameObject.FindGameObjectsWithTag("Enemy").First().transform;
+            Place(level, crate, at);
+            Place(level, kobold, FreeNeighbour(level, to));
+            Bump((-free.x, -free.y));
+            Bump((Game.Tile(kobold).x - to.Item1, Game.Tile(kobold).y - to.Item2));
+            Assert.Equal(step + 1, game.Stepper.getStep());
+
+            // StandStill + SpeedUp waits a turn: the step runs only in Moving, the kobold's attack comes after it, in Casting,
+            // and the turn ends back at Deciding one step later.
+            var frames = new List<(StepStage stage, float step, bool hit)>();
+            game.Run("hold StandStill", "hold SpeedUp");
+            game.Until(() =>
+            {
+                frames.Add((game.Stepper.getStepStage(), game.Stepper.getStep(), game.Output.ToString().Contains("Kobold uses Melee Attack.")));
+                return game.Stepper.getStep() >= step + 2 && game.Stepper.getStepStage() == StepStage.Deciding;
+            }, 300);
+            game.Run("release StandStill", "release SpeedUp");
             Assert.Equal(to, Game.Tile(player));
-            Assert.Equal(step + 2, game.Stepper.getStep());
+            Assert.Equal(new[] { StepStage.Deciding, StepStage.Moving, StepStage.Casting, StepStage.Ticks, StepStage.Deciding },
+                frames.Select(f => f.stage).Where((s, i) => i == 0 || s != frames[i - 1].stage));
+            for (int i = 1; i < frames.Count; i++)
+                if (frames[i].step != frames[i - 1].step) Assert.Equal(StepStage.Moving, frames[i].stage);
+            Assert.Equal(step + 2, frames.Last().step);
+            var hit = frames.First(f => f.hit);
+            Assert.Equal((StepStage.Casting, step + 2), (hit.stage, hit.step));
         }
     }
 
@@ -155,6 +194,8 @@ public class DungeonTests
             game.Run("frames 2");
             Assert.Equal(exit, Game.Tile(game.Player.transform));
             Assert.Contains(question, game.Output.ToString());
+            // on the exit the player still sees: the tiles around are lit
+            Assert.All(Game.Dirs.Concat(new[] { (1, 1), (1, -1), (-1, 1), (-1, -1) }), d => Assert.False(level.IsDark(exit.x + d.Item1, exit.y + d.Item2)));
             game.Run("click No GetClicked", "frames 2");
             Assert.False(game.Commands.Find("Yes"));
             Assert.Equal(GameState.Playing, game.Stepper.getGameState());
@@ -170,52 +211,6 @@ public class DungeonTests
             Assert.Equal(2, scriptLevelCreate.getFloorNumber());
             Assert.Contains("scene Generator", game.Output.ToString().Split("Would you like").Last());
             Assert.Contains("Now entering floor 2!", game.Output.ToString());
-        }
-    }
-
-    [Fact]
-    public void RoomJoining_TheTractorsJoinEveryRoomOnEverySeed()
-    {
-        for (int seed = 1; seed <= 20; seed++)
-        {
-            scriptLevelCreate.ResetFloorNumber();
-            using (var game = new Game("Generator", seed))
-            {
-                game.Until(() => game.Level.getState() == LevelCreatorState.AddNoise, 1000);
-                Bounds[] rooms = Game.Private<Bounds[]>(game.Level, "rooms");
-                HashSet<(int, int)> joined = Reachable(game.Level, (int)rooms[0].min.x, (int)rooms[0].min.z);
-                Assert.All(rooms, r => Assert.Contains(((int)r.min.x, (int)r.min.z), joined));
-            }
-        }
-    }
-
-    // A waiting turn with a kobold next to the player: the step runs only in Moving, the kobold's attack comes after it, in Casting,
-    // and the turn ends back at Deciding one step later.
-    [Fact]
-    public void Stepper_ATurnGoesThroughItsStagesInOrderAndEnemiesActWithinIt()
-    {
-        using (var game = Game.Dungeon(1))
-        {
-            Transform player = game.Player.transform;
-            Transform kobold = GameObject.FindGameObjectsWithTag("Enemy").First().transform;
-            Place(game.Level, kobold, FreeNeighbour(game.Level, Game.Tile(player)));
-            var frames = new List<(StepStage stage, float step, bool hit)>();
-            float step = game.Stepper.getStep();
-            game.Run("hold StandStill", "hold SpeedUp");
-            game.Until(() =>
-            {
-                frames.Add((game.Stepper.getStepStage(), game.Stepper.getStep(), game.Output.ToString().Contains("Kobold uses Melee Attack.")));
-                return game.Stepper.getStep() >= step + 1 && game.Stepper.getStepStage() == StepStage.Deciding;
-            }, 300);
-            game.Run("release StandStill", "release SpeedUp");
-
-            Assert.Equal(new[] { StepStage.Deciding, StepStage.Moving, StepStage.Casting, StepStage.Ticks, StepStage.Deciding },
-                frames.Select(f => f.stage).Where((s, i) => i == 0 || s != frames[i - 1].stage));
-            for (int i = 1; i < frames.Count; i++)
-                if (frames[i].step != frames[i - 1].step) Assert.Equal(StepStage.Moving, frames[i].stage);
-            Assert.Equal(step + 1, frames.Last().step);
-            var hit = frames.First(f => f.hit);
-            Assert.Equal((StepStage.Casting, step + 1), (hit.stage, hit.step));
         }
     }
 

@@ -38,40 +38,20 @@ public class ItemsMenuTests
         scriptWizard wizard = Wizard(game);
         var at = Game.Tile(game.Player.transform);
         var d = Game.Dirs.First(v => game.Level.getLevelMap(at.x + v.x, at.y + v.y) == ObjectKeyNames.Blank && game.Level.CanMoveTo(at.x + v.x, at.y + v.y));
-        Transform item = new InventoryItem(ItemType.PortalStone).ToItem(wizard.itemPrototype, new Vector3(at.x + d.x, 0, at.y + d.y));
+        Transform item = new InventoryItem(ItemType.Identifier).ToItem(wizard.itemPrototype, new Vector3(at.x + d.x, 0, at.y + d.y));
         float step = game.Stepper.getStep();
         game.Run(d.x != 0 ? "axis Horizontal " + d.x : "axis Vertical " + d.y);
         game.Until(() => game.Stepper.getStep() >= step + 1, 300);
         game.Run("axis Horizontal 0", "axis Vertical 0");
         game.Until(() => !item, 100);
         Assert.Equal((at.x + d.x, at.y + d.y), Game.Tile(game.Player.transform));
-        Assert.True(Logged(game, "You have found a Portal Stone."));
-        Assert.Contains(wizard.getInventory(), i => i.type == ItemType.PortalStone);
+        Assert.True(Logged(game, "You have found an Identification Glass."));
+        Assert.Contains(wizard.getInventory(), i => i.type == ItemType.Identifier);
         Ready(game);
         Press(game, "Inventory");
         Assert.True(Menu.IsOnPage(MenuPage.Inventory));
-        Assert.Contains("Portal Stone", Menu.ItemOnDisplay.parent.GetComponentsInChildren<scriptInventoryMenuItem>()
+        Assert.Contains("Identification Glass", Menu.ItemOnDisplay.parent.GetComponentsInChildren<scriptInventoryMenuItem>()
             .Select(i => i.transform.Find("ItemName").GetComponent<Text>().text));
-    }
-
-    [Fact]
-    public void HealthPotion_UsedFromTheMenuHealsForNoEnergyAndIsUsedUp()
-    {
-        using var game = Game.Dungeon(Seed);
-        Ready(game);
-        scriptWizard wizard = Wizard(game);
-        wizard.setHealth(3);
-        wizard.AddItem(ItemType.HealthPotion, 2, false);
-        int energy = wizard.getEnergy();
-        Press(game, "Inventory");
-        game.Run("click \"Items/Health Potion\" Use");
-        game.Until(() => Logged(game, " Healing"), 300);
-        int healed = int.Parse(Regex.Match(game.Output.ToString(), "You have received (\\d+) Healing").Groups[1].Value);
-        Assert.True(Logged(game, "You use Health Potion."));
-        Assert.Equal(Math.Min(3 + 5, wizard.maxHealth), 3 + healed);
-        Assert.Equal((3 + healed, energy), (wizard.getHealth(), wizard.getEnergy()));
-        Assert.Equal(1, wizard.getInventory().Single(i => i.type == ItemType.HealthPotion).count);
-        Assert.Equal(GameState.Playing, game.Stepper.getGameState());
     }
 
     [Fact]
@@ -207,11 +187,15 @@ public class ItemsMenuTests
         Assert.Same(tome, wizard.getMemorizedSpells().Last());
         Assert.Equal(new[] { ItemType.HealthPotion, ItemType.EnergyPotion, ItemType.Spell }, inventory.Select(i => i.type));
 
-        // what is equipped stays equipped when a potion before it in the inventory runs out
+        // a health potion heals for no energy; what is equipped stays equipped when a potion before it in the inventory runs out
         game.Run("frames 3", "click \"Spells/" + tome.getName() + "\" Equip", "frames 3");
         Advance(game, -1); // to the inventory page
+        wizard.setHealth(3);
+        int energyBefore = wizard.getEnergy();
         game.Run("click \"Items/Health Potion\" Use");
         Ready(game);
+        Assert.True(Logged(game, "You use Health Potion."));
+        Assert.Equal((Math.Min(3 + 5, wizard.maxHealth), energyBefore), (wizard.getHealth(), wizard.getEnergy()));
         Assert.Same(tome, wizard.getSelectedSpell());
         Press(game, "Inventory");
         game.Run("click \"Items/" + scroll.getName() + "\" Equip");

@@ -84,7 +84,7 @@ public class scriptLoSFeelers : MonoBehaviour
 			text = num3 + "-" + num4;
 			if (!cachedLocs.ContainsKey(text))
 			{
-				cachedLocs.Add(text, levelCreator.PlayerSees(num3, num4) != ObjectKeyNames.Blank ? 1 : 0);
+				cachedLocs.Add(text, levelCreator.PlayerSees(num3, num4) == ObjectKeyNames.Wall ? 1 : 0);
 			}
 			if (cachedLocs[text] == 1)
 			{

@@ -43,7 +43,7 @@ public class scriptCharacterController : MonoBehaviour
 
     public virtual bool isInAWall(Vector3 pos)
     {
-        return ao.isInAWall(pos);
+        return ao.isImpassable(pos);
     }
 
     public virtual void Kill()

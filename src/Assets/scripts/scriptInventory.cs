@@ -28,7 +28,8 @@ public class scriptInventory : scriptCharacter {
 
 	public virtual void AddItem(ItemType type, int count, bool logIt)
 	{
-		if(logIt) stepper.AddLog(getNameProgressive() + " found " + ((count > 1) ? count + " " : "a ") + ItemCatalogue.Items[(int)type].name + ".");
+		string itemName = ItemCatalogue.Items[(int)type].name;
+		if(logIt) stepper.AddLog(getNameProgressive() + " found " + ((count > 1) ? count + " " : ("AEIOU".IndexOf(itemName[0]) >= 0 ? "an " : "a ")) + itemName + ".");
 
 		if(type == ItemType.Monies && player)
 		{
