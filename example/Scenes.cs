@@ -167,6 +167,7 @@ public static class Scenes
         GameObject ether = Add(Particles("EtherEffects", 10, 10, 0), typeof(AudioSource), typeof(scriptAudioPitchShifter), typeof(scriptXPOrbsSeekPlayer));
         ether.transform.SetParent(death.transform, false);
         ether.GetComponent<ParticleSystem>().startSpeed = 1;
+        ether.GetComponent<AudioSource>().clip = new AudioClip("ether");
         ai.dieFX = Prefab(death);
         brain(ai);
         return Prefab(e);
@@ -206,7 +207,7 @@ public static class Scenes
         return Prefab(r);
     }
 
-    // One particle effect per Spell.SpellTypes() index; the physical ones thud as their particles land.
+    // One particle effect per Spell.SpellTypes() index; the physical ones fly faster, collide with the floor and thud as their particles land.
     static Transform[] SpellEffects()
     {
         return Spell.SpellTypes().Select(type =>
@@ -215,7 +216,12 @@ public static class Scenes
                 typeof(scriptAutoDestroyParticleSystem), typeof(scriptSetParticleLayer));
             fx.transform.position = new Vector3(0, 0.5f, 0);
             if (type is SpellPhysical || type is SpellEarth || type is SpellMelee)
+            {
                 Add(fx, typeof(AudioSource), typeof(scriptPhysicalEffects));
+                fx.GetComponent<AudioSource>().clip = new AudioClip("thud");
+                fx.GetComponent<ParticleSystem>().startSpeed = 4;
+                fx.GetComponent<ParticleSystem>().collision = true;
+            }
             return Prefab(fx);
         }).ToArray();
     }

@@ -137,6 +137,30 @@ public class CombatTests
         Assert.Contains("scene StartScreen", Log(game));
     }
 
+    // Job 12: the camera stays over the player; an Earth Spray's effects thud once their particles land on the floor.
+    [Fact]
+    public void Presentation_TheCameraFollowsThePlayerAndPhysicalEffectsThudWhereTheirParticlesLand()
+    {
+        using Game game = Floor(out scriptWizard me);
+        float step = game.Stepper.getStep();
+        game.Run("axis Vertical 1");
+        game.Until(() => game.Stepper.getStep() >= step + 1 && game.Stepper.getStepStage() == StepStage.Deciding, 300);
+        game.Run("axis Vertical 0", "frames 1");
+        Assert.Equal(step + 1, game.Stepper.getStep());
+        Assert.Equal(game.Player.transform.position + 9.5f * Vector3.up, Camera.main.transform.position);
+
+        Place(game, "Kobold", 0, 2);
+        Equip(me, Earth, 1, SpellTarget.Spray);
+        PressCastSpell(game);
+        ParticleSystem sounding = null;
+        game.Until(() => (sounding = Host.AllObjects().Where(g => g.GetComponent<scriptPhysicalEffects>() && g.GetComponent<AudioSource>().plays > 0)
+            .Select(g => g.GetComponent<ParticleSystem>()).FirstOrDefault()) != null, 300);
+        var particles = new ParticleSystem.Particle[sounding.particleCount];
+        sounding.GetParticles(particles);
+        Assert.Contains(particles, p => p.position.y == 0 && p.velocity == Vector3.zero);
+        Assert.Contains("Kobold has received 1 Earth Damage", Log(game));
+    }
+
     [Fact]
     public void PointValues_MultiplyEachComponentsFactor_AndMaximizeKeepsUnderTheBudget()
     {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's ParticleSystem (no registry serves UnityEngine): a small simulation of point particles flying straight out and dying of age.
+// Stand-in for Unity's ParticleSystem (no registry serves UnityEngine): a small simulation of point particles flying straight out, stopping on the floor when they collide, and dying of age.
 using System;
 using System.Collections.Generic;
 
@@ -21,6 +21,8 @@ namespace UnityEngine
         public bool loop = true;
         // Particles emitted at the start of each cycle (Unity's burst at time 0).
         public int burst;
+        // Unity's collision module with one world plane, y = 0 (the scene's floor): a particle that reaches it stops there.
+        public bool collision;
 
         // Unity's default limit of live particles.
         const int MaxParticles = 1000;
@@ -165,6 +167,11 @@ namespace UnityEngine
                     continue;
                 }
                 p.position += p.velocity * dt;
+                if (collision && p.position.y <= 0f)
+                {
+                    p.position.y = 0f;
+                    p.velocity = Vector3.zero;
+                }
                 particles[i] = p;
             }
             if (!playing)
