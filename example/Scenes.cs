@@ -17,6 +17,8 @@ public static class Scenes
 
     public static void Register()
     {
+        // The project's layers, from 8 on (Unity keeps them in the project's Tags and Layers settings).
+        new[] { "Floor", "Wall", "Player", "Enemies", "Item", "LoadingScreen" }.CopyTo(LayerMask.layers, 8);
         Host.Scenes["StartScreen"] = () => Build(StartScreen);
         Host.Scenes["Generator"] = () => Build(Generator);
         Host.Scenes["Town"] = () => Build(Town);

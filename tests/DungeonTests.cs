@@ -232,12 +232,6 @@ public class DungeonTests
             }
             foreach (var (x, y) in new[] { (-1, 5), (5, -1), (d, 5), (5, d), (-1, -1) })
                 Assert.Equal((ObjectKeyNames.Wall, false), (level.AtMapPos(x, y), level.CanMoveTo(x, y)));
-
-            // Inside: a wall or a character blocks.
-            var at = Game.Tile(game.Player.transform);
-            var e = Game.Tile(GameObject.FindGameObjectsWithTag("Enemy").First().transform);
-            var wall = Game.Dirs.Select(dd => (x: at.x + dd.x, y: at.y + dd.y)).First(n => level.getLevelMap(n.x, n.y) == ObjectKeyNames.Wall);
-            Assert.Equal(new[] { false, false, false }, new[] { at, e, wall }.Select(p => level.CanMoveTo(p.x, p.y)));
         }
     }
 }

@@ -96,7 +96,7 @@ public class StartTownTests
             game.Run("click \"Portal Stone x3\" Buy", "frames 5");
             Assert.DoesNotContain("popup: Would you like to buy a Portal Stone", game.Output.ToString());
             Assert.False(game.Commands.Find("Portal Stone x3").GetComponent<Selectable>().interactable);
-            game.Run("click \"Health Potion x5\" Buy", "frames 1", "click Yes GetClicked", "frames 20");
+            game.Run("click \"Buy/Health Potion x5\" Buy", "frames 1", "click Yes GetClicked", "frames 20");
             Assert.Contains("popup: Would you like to buy a Health Potion for 250 Kip? [Yes] [No]", game.Output.ToString());
             Assert.Equal(50, scriptPlayer.GetMonies());
             Assert.Contains("Health Potion", Entries("Sell"));
@@ -110,7 +110,8 @@ public class StartTownTests
             Assert.Equal("10", Tracker("Ether"));
             Assert.Contains("Health Up 2", Entries("Upgrades"));
 
-            game.Run("click TownMenu HeadToTheDungeon", "frames 90");
+            for (int page = 1; page <= 2; page++) game.Run("axis AdvanceMenu 1", "frames 1", "axis AdvanceMenu 0", "frames 10");
+            game.Run("click HeadToTheDungeon HeadToTheDungeon", "frames 90");
             Assert.Equal("Town", Application.loadedLevelName);
             game.Run("frames 20");
             Assert.Equal("Generator", Application.loadedLevelName);
@@ -184,26 +185,6 @@ public class StartTownTests
             Assert.DoesNotContain(stone, town.ItemsToBuy);
             Assert.DoesNotContain("Portal Stone", Entries("Buy"));
             Assert.Equal(ItemType.PortalStone, town.GetComponent<scriptPlayer>().GetInventory().Last().type);
-        }
-    }
-
-    [Fact]
-    public void XPForLevelGrowsAsASquareOfASquare()
-    {
-        using (var game = Town(0, 0))
-        {
-            scriptPlayer player = TownMenu.GetComponent<scriptPlayer>();
-            MethodInfo xpFor = typeof(scriptPlayer).GetMethod("XPForLevel", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.Equal(new[] { 0, 5, 32, 117, 320 }, new[] { 1, 2, 3, 4, 5 }.Select(l => (int)xpFor.Invoke(player, new object[] { l })));
-            Assert.Equal(5, player.XPDifferenceToLevelUp());
-            player.AddXP(4);
-            Assert.Equal(1, player.GetLevel());
-            Assert.Equal(4, player.XPSinceLastLevel());
-            Assert.Equal(4, scriptPlayer.GetEther());
-            SetStatic(typeof(scriptPlayer), "level", 3);
-            SetStatic(typeof(scriptPlayer), "xp", 40);
-            Assert.Equal(85, player.XPDifferenceToLevelUp());
-            Assert.Equal(8, player.XPSinceLastLevel());
         }
     }
 

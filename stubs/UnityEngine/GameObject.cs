@@ -88,7 +88,6 @@ namespace UnityEngine
             return c;
         }
 
-        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component GetComponent(Type type) => comps.Find(type.IsInstanceOfType);
         public T GetComponent<T>() => comps.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => comps.OfType<T>().ToArray();

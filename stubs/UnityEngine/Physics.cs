@@ -1,5 +1,6 @@
 // Stand-in for Unity's physics queries (no registry serves UnityEngine): box colliders as world AABBs, triggers, overlap and ray casts.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -55,14 +56,16 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
-            "Floor", "Wall", "Player", "Enemies", "Item", "LoadingScreen" };
+        // Layer names by number, as a project's Tags and Layers settings hold them: Unity's built-in ones, and from 8 on the
+        // project's own, which the host names.
+        public static readonly string[] layers = new[] { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null }
+            .Concat(new string[24]).ToArray();
 
         public int value { get; set; }
 
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
-        public static int NameToLayer(string layerName) => layerName == null ? -1 : System.Array.IndexOf(names, layerName);
+        public static int NameToLayer(string layerName) => layerName == null ? -1 : System.Array.IndexOf(layers, layerName);
     }
 
     public static class Physics
