@@ -68,7 +68,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        // <base>/Resources/<path>.* gives one asset named after the file; a folder <path> gives one per file.
+        // <base>/Resources/<path>.* gives one asset named after the file.
         public static T[] LoadAll<T>(string path) where T : Object
         {
             string full = Path.Combine(AppContext.BaseDirectory, "Resources", path);
@@ -78,19 +78,13 @@ namespace UnityEngine
             {
                 found.AddRange(Array.FindAll(Directory.GetFiles(folder), f => Path.GetFileNameWithoutExtension(f) == file));
             }
-            if (found.Count == 0 && Directory.Exists(full))
-            {
-                found.AddRange(Directory.GetFiles(full));
-                found.Sort(StringComparer.Ordinal);
-            }
-            found.RemoveAll(f => f.EndsWith(".meta"));
             return found.ConvertAll(f => Make<T>(Path.GetFileNameWithoutExtension(f))).ToArray();
         }
 
         static T Make<T>(string name) where T : Object
         {
             var ctor = typeof(T).GetConstructor(new[] { typeof(string) });
-            T asset = ctor != null ? (T)ctor.Invoke(new object[] { name }) : (T)Activator.CreateInstance(typeof(T), true);
+            T asset = (T)ctor.Invoke(new object[] { name });
             asset.name = name;
             return asset;
         }

@@ -21,17 +21,6 @@ namespace UnityEngine
         public override string name
         {
             get => go is null ? base.name : go.name;
-            set
-            {
-                if (go is null)
-                {
-                    base.name = value;
-                }
-                else
-                {
-                    go.name = value;
-                }
-            }
         }
 
         public T GetComponent<T>() => go.GetComponent<T>();

@@ -7,11 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 
@@ -21,14 +17,13 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
         internal bool done;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         int resumeFrame;
         double resumeTime;
-        internal Coroutine waitFor;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -36,9 +31,9 @@ namespace UnityEngine
             stack.Push(routine);
         }
 
-        internal bool Due => Host.frame >= resumeFrame && Time.now >= resumeTime - Host.Eps && (waitFor is null || waitFor.done);
+        internal bool Due => Host.frame >= resumeFrame && Time.now >= resumeTime - Host.Eps;
 
-        // Runs up to the next yield; a yielded IEnumerator runs nested, a yielded Coroutine is waited for.
+        // Runs up to the next yield.
         internal void Step()
         {
             while (!done && stack.Count > 0)
@@ -59,14 +54,8 @@ namespace UnityEngine
                     stack.Pop();
                     continue;
                 }
-                if (top.Current is IEnumerator nested)
-                {
-                    stack.Push(nested);
-                    continue;
-                }
                 resumeFrame = Host.frame + 1;
                 resumeTime = top.Current is WaitForSeconds w ? Time.now + w.seconds : 0;
-                waitFor = top.Current as Coroutine;
                 return;
             }
             done = true;
@@ -169,10 +158,10 @@ namespace UnityEngine
 
         // ---- lifecycle ----
 
-        // Awake (once) and OnEnable for the components of one live object, or just for one new component.
-        internal static void AwakeComponents(GameObject go, Component only = null)
+        // Awake (once) and OnEnable for the components of one live object.
+        internal static void AwakeComponents(GameObject go)
         {
-            foreach (Component c in only is null ? go.comps.ToArray() : new[] { only })
+            foreach (Component c in go.comps.ToArray())
             {
                 if (!go.Live || c.destroyed)
                 {
@@ -368,16 +357,11 @@ namespace UnityEngine
             return co;
         }
 
-        // A coroutine that finishes resumes at once those that wait for it.
         static void Resume(Coroutine c)
         {
             if (!c.done && c.Due)
             {
                 c.Step();
-                if (c.done)
-                {
-                    coroutines.FindAll(w => ReferenceEquals(w.waitFor, c)).ForEach(Resume);
-                }
             }
         }
 

@@ -76,15 +76,7 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            if (type == typeof(Transform) || (type == typeof(RectTransform) && tr is RectTransform))
-            {
-                return tr;
-            }
             Component c = Attach((Component)Activator.CreateInstance(type, true));
-            if (!Host.holding && Live)
-            {
-                Host.AwakeComponents(this, c);
-            }
             return c;
         }
 

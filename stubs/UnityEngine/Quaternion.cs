@@ -1,6 +1,5 @@
 // Stand-in for Unity's Quaternion (no registry serves UnityEngine): rotations in Unity's left-handed frame, Euler angles in degrees applied Z, X, then Y.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -105,11 +104,5 @@ namespace UnityEngine
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-
-        public override bool Equals(object o) =>
-            o is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
     }
 }
