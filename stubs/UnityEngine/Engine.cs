@@ -21,14 +21,14 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal bool done;
-        readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        readonly IEnumerator routine;
         int resumeFrame;
         double resumeTime;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            stack.Push(routine);
+            this.routine = routine;
         }
 
         internal bool Due => Host.frame >= resumeFrame && Time.now >= resumeTime - Host.Eps;
@@ -36,27 +36,18 @@ namespace UnityEngine
         // Runs up to the next yield.
         internal void Step()
         {
-            while (!done && stack.Count > 0)
+            try
             {
-                IEnumerator top = stack.Peek();
-                bool more;
-                try
+                if (routine.MoveNext())
                 {
-                    more = top.MoveNext();
+                    resumeFrame = Host.frame + 1;
+                    resumeTime = routine.Current is WaitForSeconds w ? Time.now + w.seconds : 0;
+                    return;
                 }
-                catch (Exception e)
-                {
-                    Host.Report(e, owner.GetType().Name + " coroutine");
-                    break;
-                }
-                if (!more)
-                {
-                    stack.Pop();
-                    continue;
-                }
-                resumeFrame = Host.frame + 1;
-                resumeTime = top.Current is WaitForSeconds w ? Time.now + w.seconds : 0;
-                return;
+            }
+            catch (Exception e)
+            {
+                Host.Report(e, owner.GetType().Name + " coroutine");
             }
             done = true;
         }

@@ -76,8 +76,7 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            Component c = Attach((Component)Activator.CreateInstance(type, true));
-            return c;
+            return Attach((Component)Activator.CreateInstance(type, true));
         }
 
         public Component GetComponent(Type type) => comps.Find(type.IsInstanceOfType);
