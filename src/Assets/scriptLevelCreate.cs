@@ -141,7 +141,7 @@ public class scriptLevelCreate : MonoBehaviour {
 			ActivatePlayer();
 			break;
 		case LevelCreatorState.ClearLoadingScreen:
-			loadingScreen.SetActive(false);
+			if (loadingScreen) loadingScreen.SetActive(false);
 			Camera.main.cullingMask = (int)originalCullMask;
 			state = LevelCreatorState.Finished;
 			break;
@@ -350,7 +350,7 @@ public class scriptLevelCreate : MonoBehaviour {
 	public virtual ObjectKeyNames PlayerSees (int x, int y)
 	{
 		scriptFoundObject foundObject = null;
-		if (darknessBlocks [x, y].gameObject.activeSelf) {
+		if (darknessBlocks [x, y] && darknessBlocks [x, y].gameObject.activeSelf) {
 			if (!levelMapSeen [x, y]) {
 				Transform child = darknessBlocks [x, y].FindChild ("mmQuad");
 				if (child) {
@@ -365,7 +365,7 @@ public class scriptLevelCreate : MonoBehaviour {
 			if (levelMapObjects [x, y] == null) {
 				InstantiateAt (x, y);
 			}
-			foundObject = levelMapObjects [x, y].GetComponentInChildren<scriptFoundObject> ();
+			foundObject = levelMapObjects [x, y] ? levelMapObjects [x, y].GetComponentInChildren<scriptFoundObject> () : null;
 		}
 		if (foundObject) {
 			foundObject.Reveal ();
@@ -385,7 +385,7 @@ public class scriptLevelCreate : MonoBehaviour {
 	}
 
 	public virtual void CantSee (int x, int y) {
-		darknessBlocks[x, y].gameObject.SetActive(true);
+		if (darknessBlocks[x, y]) darknessBlocks[x, y].gameObject.SetActive(true);
 		if (levelMovingObjects[x, y] && levelMovingObjects[x, y] != player) {
 			scriptActiveObject moveObject = levelMovingObjects[x, y].GetComponent<scriptActiveObject>();
 			if (moveObject) {
@@ -410,6 +410,7 @@ public class scriptLevelCreate : MonoBehaviour {
 		if (IsInBounds(x, y)) {
 			if (levelMapObjects[x, y] == null && levelMap[x, y] != ObjectKeyNames.Blank) {
 				InstantiateAt(x, y);
+				if (!levelMapObjects[x, y]) return null;
 				scriptCharacter character = levelMapObjects[x, y].GetComponent<scriptCharacter>();
 				if (character) character.Start();
 				scriptActiveObject activeObj = levelMapObjects[x, y].GetComponent<scriptActiveObject>();
@@ -639,7 +640,7 @@ public class scriptLevelCreate : MonoBehaviour {
 				distances[j] = -1;
 			}
 			roomDistances.Add(distances);
-			AddToLoadingBar(5 / numRooms);
+			AddToLoadingBar(5f / numRooms);
 		}
 		state = LevelCreatorState.LayFloor;
 	}
@@ -858,7 +859,7 @@ public class scriptLevelCreate : MonoBehaviour {
 					roomNum2 = numRooms - 1;
 				}
 				safety--;
-				if (Vector2.Distance(rooms [roomNum2].center, rooms [roomNum].center) >= rooms [roomNum2].size.magnitude * 3 || safety <= 0) break;
+				if (Vector3.Distance(rooms [roomNum2].center, rooms [roomNum].center) >= rooms [roomNum2].size.magnitude * 3 || safety <= 0) break;
 			}
 		}
 		Vector3 exitLoc;

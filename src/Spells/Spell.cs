@@ -119,7 +119,7 @@ public class Spell
    if(possibleRands.Count <= 0 || EvaluateSpell(types[rand], stren, targeting, attrs, dur) <= pointVal)
     break;
   }
-  if(possibleRands.Count == 0)
+  if(EvaluateSpell(types[rand], stren, targeting, attrs, dur) > pointVal)
    return New(0, stren, targeting, attrs, dur);
   
   var possibleTargeting = new List<SpellTarget>((SpellTarget[])Enum.GetValues(typeof(SpellTarget)));

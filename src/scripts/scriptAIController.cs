@@ -219,13 +219,14 @@ public class scriptAIController : scriptCharacterController {
 			break;
 		case DesiredEnemy.Enemy:
 			float distance = float.PositiveInfinity;
+			myEnemy = null;
 			GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
 			scriptActiveObject otherEnemy;
 			float dist;
 			foreach(GameObject enemy in enemies) {
 				otherEnemy = enemy.GetComponent(typeof(scriptActiveObject)) as scriptActiveObject;
 				dist = (otherEnemy.getDesiredPos() - transform.position).magnitude;
-				if(CanSee(otherEnemy.getDesiredPos()) && dist < distance) {
+				if(otherEnemy != ao && CanSee(otherEnemy.getDesiredPos()) && dist < distance) {
 					myEnemy = otherEnemy;
 					enemyPos = myEnemy.getDesiredPos();
 					distance = dist;
@@ -492,7 +493,7 @@ public class scriptAIController : scriptCharacterController {
 	// Else moves toward the next path node.
 	// Without pathfinding, picks a random open direction, preferring those toward the target.
 	virtual protected void MoveToward() {
-		if(pf && levelCreator.dontGenerate != true) {
+		if(pf && levelCreator && levelCreator.dontGenerate != true) {
 			while(true) {
 				FindPathIfNecessary();
 				if(pf.Path.Count == 0) WanderSomewhereElse();

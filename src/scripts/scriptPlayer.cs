@@ -221,7 +221,7 @@ public class scriptPlayer : MonoBehaviour
 
     void CheckLevelUp()
     {
-        if(xp >= NextLevelXP()) character.AddCondition(new Condition(LevelUp, 1, ++level, "Level Up"));
+        while(xp >= NextLevelXP()) character.AddCondition(new Condition(LevelUp, 1, ++level, "Level Up"));
     }
 
     int XPForLevel(int lvl)

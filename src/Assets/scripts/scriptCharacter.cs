@@ -95,6 +95,8 @@ public class scriptCharacter : MonoBehaviour {
 		int dif = newHealth - maxHealth;
 		maxHealth = newHealth;
 		health += dif;
+		if(health <= 0 && !isDead)
+			KillMe();
 
 		if(player)
 		{
@@ -152,6 +154,8 @@ public class scriptCharacter : MonoBehaviour {
 		foreach(Condition condition in conditions.ToArray())
 		{
 			stepper.AddLog(condition.Tick(this));
+			if(isDead)
+				break;
 			if(condition.isExpired())
 			{
 				conditions.Remove(condition);

@@ -52,8 +52,8 @@ public class scriptTractor : MonoBehaviour {
         goalPoint= new Vector3(Mathf.RoundToInt(goalPoint.x), Mathf.RoundToInt(goalPoint.y), Mathf.RoundToInt(goalPoint.z));///Round to int so it's in the middle of a tile
         if (UnityEngine.Random.Range(0,2) == 0) {///Fallback: can be minor to minor
             Quaternion minorRotation= Quaternion.LookRotation(MinorDirection());///But first only if lower has no minor entrance on the fallback side
-            float extentsDot= Vector3.Scale(fromRoom.extents, transform.forward).magnitude;
-            Vector3 posCheck= fromRoom.center + transform.forward * (extentsDot + 2);///Checking on that fallback side
+            float extentsDot= Vector3.Scale(fromRoom.extents, MinorDirection()).magnitude;
+            Vector3 posCheck= fromRoom.center + MinorDirection() * (extentsDot + 2);///Checking on that fallback side
             if (levelCreator.IsInBounds((int)posCheck.x, (int)posCheck.z))
                 transform.rotation= minorRotation;
             ///If the fallback is in bounds, then its lower has a minor entrance on the fallback side, so it should not head that way

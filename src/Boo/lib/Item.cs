@@ -52,6 +52,7 @@ public class Item
 			else
 			{
 				MonoBehaviour.print(RuntimeServices.op_Addition("No sprites loaded! Items/", spriteName));
+				SpriteCatalogue[spriteName] = null;
 			}
 		}
 		return SpriteCatalogue[spriteName];

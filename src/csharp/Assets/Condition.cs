@@ -56,7 +56,7 @@ public class Condition
 
 	public virtual void setTickCallback(Boo.Lang.ICallable func)
 	{
-		tickCallback = (ProcCB)(object)func;
+		tickCallback = (strength, character) => (string)func.Call(new object[] { strength, character });
 	}
 
 	public virtual bool isExpired() => duration <= 0;

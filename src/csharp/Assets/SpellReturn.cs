@@ -26,6 +26,6 @@ public class SpellReturn : SpellEffect
 		{
 			isPlayer = character.getName() == "You";
 		}
-		return ((!isPlayer) ? RuntimeServices.op_Addition(character.getName(), " is") : "You are") + " returning to town.";
+		return ((!isPlayer) ? RuntimeServices.op_Addition(!(bool)character ? target.name : character.getName(), " is") : "You are") + " returning to town.";
 	}
 }

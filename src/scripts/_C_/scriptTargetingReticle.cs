@@ -74,7 +74,7 @@ public class scriptTargetingReticle : scriptSpellTargetingCollider
         if (size == 1) return base.getPositions();
         
         Vector3 center = transform.position;
-        List<Vector3> pos = new List<Vector3>(new Vector3[] {center});
+        List<Vector3> pos = new List<Vector3>();
         for (float x = center.x - (size-1); x <= center.x + (size-1); x += 1)
             for (float y = center.z - (size-1); y <= center.z + (size-1); y += 1)
                 pos.Add(new Vector3(x, center.y, y));

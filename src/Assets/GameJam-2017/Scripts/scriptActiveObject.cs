@@ -116,12 +116,12 @@ public class scriptActiveObject : MonoBehaviour
             if (desiredPos == Vector3.zero) { desiredPos = transform.position; }
 
             /* we don't move physically, update desired position */
-            if (!stationary)
+            if ((levelCreator) && (!stationary))
                 levelCreator.updateLevelMovingObjects(Mathf.RoundToInt(desiredPos.x), Mathf.RoundToInt(desiredPos.z), null);
 
             desiredPos = new Vector3(transform.position.x + velocity.x, 0, transform.position.z + velocity.y);
 
-            if (!stationary)
+            if ((levelCreator) && (!stationary))
                 levelCreator.updateLevelMovingObjects(Mathf.RoundToInt(desiredPos.x), Mathf.RoundToInt(desiredPos.z), transform);
         }
     }
@@ -291,7 +291,7 @@ public class scriptActiveObject : MonoBehaviour
 
     public virtual void TeleportRandom(int distance)
     {
-        if (!stationary)
+        if ((levelCreator) && (!stationary))
             levelCreator.updateLevelMovingObjects(Mathf.RoundToInt(desiredPos.x), Mathf.RoundToInt(desiredPos.z), null);
 
         int playerMask = (1 << LayerMask.NameToLayer("Player")) | (1 << LayerMask.NameToLayer("Enemies")) | (1 << LayerMask.NameToLayer("Wall")) | (1 << LayerMask.NameToLayer("Item"));
@@ -299,7 +299,7 @@ public class scriptActiveObject : MonoBehaviour
 
         /*this could be more elegant, but it works*/
         Vector3 currentPos = new Vector3();
-        for (int sanityCheck = 0;; distance -= Mathf.RoundToInt(distance * 0.1f))
+        for (int sanityCheck = 0;; distance -= Mathf.Max(1, Mathf.RoundToInt(distance * 0.1f)))
         {       //slightly decentralize
             for (sanityCheck = 0; sanityCheck < 100; sanityCheck++)
             {
@@ -321,12 +321,12 @@ public class scriptActiveObject : MonoBehaviour
         }
         transform.position = currentPos;
         desiredPos = transform.position; //NO RENDER CATCHUP
-        if (!stationary)
+        if ((levelCreator) && (!stationary))
             levelCreator.updateLevelMovingObjects(Mathf.RoundToInt(desiredPos.x), Mathf.RoundToInt(desiredPos.z), transform);
 
         if (TeleportCallback != null) { TeleportCallback.Call(new object[0]); }
 
-        levelCreator.PlayerLooks();
+        if (levelCreator) levelCreator.PlayerLooks();
     }
     public virtual void CheckDark()
     {

@@ -125,6 +125,7 @@ public class SpellLanguage
 				cont2/* of boolean */ = true;
 				continue;
 			}
+			translator/* of IDictionary */[""] = s/* of String */;
 			break;
 		}
 		while (cont2);
