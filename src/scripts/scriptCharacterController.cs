@@ -22,8 +22,8 @@ public class scriptCharacterController : MonoBehaviour
             levelCreator = gm.GetComponent<scriptLevelCreate>();
         }
         if(ao) {
-            ao.setNextStepResetCallback(new CompilerGenerated.ce(NewStepReset));
-            ao.setTeleportCallback(new CompilerGenerated.ce(AfterTeleport));
+            ao.setNextStepResetCallback(new CallableAction(NewStepReset));
+            ao.setTeleportCallback(new CallableAction(AfterTeleport));
         }
         StartCoroutine(InitWizardness());
     }

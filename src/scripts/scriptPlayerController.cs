@@ -242,20 +242,4 @@ public class scriptPlayerController : scriptCharacterController
         yield return new WaitForSeconds(1f);
         Application.LoadLevel("Town");
     }
-
-    class CallableAction : ICallable
-    {
-        Action action;
-
-        public CallableAction(Action action)
-        {
-            this.action = action;
-        }
-
-        public object Call(object[] args)
-        {
-            action();
-            return null;
-        }
-    }
 }

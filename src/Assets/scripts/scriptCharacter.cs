@@ -40,7 +40,7 @@ public class scriptCharacter : MonoBehaviour {
 		{
 			didInit = true;
 			if(activeObject)
-				activeObject.setConditionsCallback(new CompilerGenerated.ce(TickConditions));
+				activeObject.setConditionsCallback(new CallableAction(TickConditions));
 		}
 	}
 

@@ -23,7 +23,7 @@ public class scriptWall : scriptCharacter {
 				levelCreator = generator.GetComponent<scriptLevelCreate>();
 
 			if(activeObject)
-				activeObject.setTeleportCallback(new CompilerGenerated.ce(AfterTP));
+				activeObject.setTeleportCallback(new CallableAction(AfterTP));
 
 			Transform cubey = transform.Find ("Cube");
 			if(cubey)

@@ -550,7 +550,7 @@ public class scriptMenu : MonoBehaviour {
   public virtual void SummonPopup(string title, string[] options, params System.Action[] callbacks) {
     Boo.Lang.ICallable[] callables = new Boo.Lang.ICallable[callbacks.Length];
     for(int i = 0; i < callbacks.Length; i++)
-      callables[i] = new CompilerGenerated.ce(callbacks[i]);
+      callables[i] = new CallableAction(callbacks[i]);
     SummonPopup(title, options, callables);
   }
   

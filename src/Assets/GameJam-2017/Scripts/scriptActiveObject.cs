@@ -22,8 +22,8 @@ public class scriptActiveObject : MonoBehaviour
     private ICallable TransitionCallback; //what to do when I get the signal to make transitions, after actually making them
     private ICallable ResetCallback; //what to do when I just got hurt/moved
     private ICallable ConditionsCallback; //what to do when I am processing time while chill
-    private CompilerGenerated.ca CastSpellCallback; //what to do when it is my turn to cast a spell
-    private CompilerGenerated.cc MakeDecisionCallback; //what to do when it is my turn to generically decide something (so we don't need to know the logic of how to decide)
+    private Func<bool> CastSpellCallback; //what to do when it is my turn to cast a spell
+    private Func<StepStage> MakeDecisionCallback; //what to do when it is my turn to generically decide something (so we don't need to know the logic of how to decide)
     private ICallable NextStepResetCallback; //object DNA
     private ICallable TeleportCallback; //object DNA
     private Vector2 nextVel; //what to do should we promenade (for end of turn change)
@@ -279,8 +279,8 @@ public class scriptActiveObject : MonoBehaviour
     /* subfunction */ public virtual void setTransitionCallback(ICallable cbFunc) { TransitionCallback = cbFunc; }
     /* subfunction */ public virtual void setResetCallback(ICallable cbFunc) { ResetCallback = cbFunc; }
     /* subfunction */ public virtual void setConditionsCallback(ICallable cbFunc) { ConditionsCallback = cbFunc; }
-    /* subfunction */ public virtual void setCastSpellCallback(CompilerGenerated.ca cbFunc) { CastSpellCallback = cbFunc; }
-    /* subfunction */ public virtual void setMakeDecisionCallback(CompilerGenerated.cc cbFunc) { MakeDecisionCallback = cbFunc; }
+    /* subfunction */ public virtual void setCastSpellCallback(Func<bool> cbFunc) { CastSpellCallback = cbFunc; }
+    /* subfunction */ public virtual void setMakeDecisionCallback(Func<StepStage> cbFunc) { MakeDecisionCallback = cbFunc; }
     /* subfunction */ public virtual void setNextStepResetCallback(ICallable cbFunc) { NextStepResetCallback = cbFunc; }
     /* subfunction */ public virtual void setTeleportCallback(ICallable cbFunc) { TeleportCallback = cbFunc; }
 
@@ -460,7 +460,7 @@ public class scriptActiveObject : MonoBehaviour
         if (isImpassable(transform.position + trajectory)) cbFunc.Call(new object[0]);
         else
         {
-            knockCallback = new CompilerGenerated.ce(delegate
+            knockCallback = new CallableAction(delegate
             {
                 if ((TeleportCallback != null) && (!(destroying))) TeleportCallback.Call(new object[0]);
                 cbFunc.Call(new object[0]);
@@ -491,7 +491,7 @@ public class scriptActiveObject : MonoBehaviour
         if (knockingBack)
         {
             ICallable childtelepostcallback = knockCallback;
-            knockCallback = new CompilerGenerated.ce(delegate
+            knockCallback = new CallableAction(delegate
             {
                 childtelepostcallback.Call(new object[0]);
                 enabled = false;
