@@ -201,7 +201,7 @@ public class scriptTownMenu : scriptMenu {
         SummonPopup("Would you like to sell "+(SelectedItems.Count <= 1 ? "this item"
                     : "these "+SelectedItems.Count+" items")+" for "+sellValue+" Kip?",
                                 new string[]{"Yes", "No"},
-            () => {///Lambda
+            () => {
                 if (SelectedItems.Count > 0) {///Hook to sell all selected items
                     foreach (InventoryItem item in SelectedItems)
                         SellItem(item);
@@ -210,7 +210,7 @@ public class scriptTownMenu : scriptMenu {
                 UpdateItems();
                 TurnToPage();
             },
-            () => {}///Lambda
+            () => {}
         );
     }
 
@@ -224,7 +224,7 @@ public class scriptTownMenu : scriptMenu {
         SummonPopup("Would you like to buy "+((item.type != ItemType.Spell) ? "a ":"")+item.getName()+
              " for "+(ItemPriceHike * item.getCost())+" Kip?",
                                 new string[]{"Yes", "No"},
-            () => {///Lambda
+            () => {
                 scriptPlayer.AddMonies(-ItemPriceHike * item.getCost());
                 if (item.type == ItemType.Spell) {
                     ItemsToBuy.Remove(item);
@@ -237,7 +237,7 @@ public class scriptTownMenu : scriptMenu {
                 UpdateItems();
                 TurnToPage();
             },
-            () => {}///Lambda
+            () => {}
         );
     }
 
@@ -246,13 +246,13 @@ public class scriptTownMenu : scriptMenu {
         SummonPopup("Would you like to buy "+uppy.name+
              " for "+uppy.cost+" Ether?",
                                 new string[]{"Yes", "No"},
-            () => {///Lambda
+            () => {
                 scriptPlayer.SpendEther(uppy.cost);
                 scriptPlayer.AddUpgrade(uppy.key);
                 UpdateItems();
                 TurnToPage();
             },
-            () => {}///Lambda
+            () => {}
         );
     }
 

@@ -91,8 +91,8 @@ public class scriptActiveObject : MonoBehaviour
     }
 
     /* MAIN SCRIPT */
-    /* subfunction */ public virtual StepStage getPending() { return pendingAction; }
-    /* subfunction */ public virtual void setPending(StepStage newAction)
+    public virtual StepStage getPending() { return pendingAction; }
+    public virtual void setPending(StepStage newAction)
     {
         if (pendingAction == StepStage.Deciding) { pendingAction = newAction; }
         else if (pendingAction == StepStage.Ticks) { savedAction = newAction; }
@@ -105,10 +105,10 @@ public class scriptActiveObject : MonoBehaviour
         if (NextStepResetCallback != null) NextStepResetCallback.Call(new object[0]);
     }
 
-    /* subfunction */ public virtual Vector2 getVelocity() { return velocity; }
-    /* subfunction */ public virtual void setVelocity(Vector2 newVel) { setVelocityNext(newVel); } //must queue until turn change
-    /* subfunction */ public virtual void setVelocityNext(Vector2 newVel) { nextVel = newVel.normalized; hasNewVel = true; }
-    /* subfunction */ public virtual Vector2 getFacing() { return facing; }
+    public virtual Vector2 getVelocity() { return velocity; }
+    public virtual void setVelocity(Vector2 newVel) { setVelocityNext(newVel); } //must queue until turn change
+    public virtual void setVelocityNext(Vector2 newVel) { nextVel = newVel.normalized; hasNewVel = true; }
+    public virtual Vector2 getFacing() { return facing; }
     private void UpdateDesiredPos()
     {
         if (velocity != Vector2.zero)
@@ -125,7 +125,7 @@ public class scriptActiveObject : MonoBehaviour
                 levelCreator.updateLevelMovingObjects(Mathf.RoundToInt(desiredPos.x), Mathf.RoundToInt(desiredPos.z), transform);
         }
     }
-    /* subfunction */ public virtual Vector3 getDesiredPos() { return ((levelCreator) && (!(levelCreator.dontGenerate))) ? desiredPos : (transform.position + new Vector3(velocity.x, 0, velocity.y)); }
+    public virtual Vector3 getDesiredPos() { return ((levelCreator) && (!(levelCreator.dontGenerate))) ? desiredPos : (transform.position + new Vector3(velocity.x, 0, velocity.y)); }
 
     /* action stage functions */
     public virtual void DoTheTicks()
@@ -274,20 +274,20 @@ public class scriptActiveObject : MonoBehaviour
         if (losFeelers) losFeelers.CheckVision();
     }
 
-    /* subfunction */ public virtual Vector3 PosAhead() { return transform.position + new Vector3(facing.x, 0, facing.y); }
-    /* subfunction */ public virtual Vector3 PosHalfAhead() { return transform.position + new Vector3(facing.x, 0, facing.y) / 2; }
-    /* subfunction */ public virtual void setTransitionCallback(ICallable cbFunc) { TransitionCallback = cbFunc; }
-    /* subfunction */ public virtual void setResetCallback(ICallable cbFunc) { ResetCallback = cbFunc; }
-    /* subfunction */ public virtual void setConditionsCallback(ICallable cbFunc) { ConditionsCallback = cbFunc; }
-    /* subfunction */ public virtual void setCastSpellCallback(Func<bool> cbFunc) { CastSpellCallback = cbFunc; }
-    /* subfunction */ public virtual void setMakeDecisionCallback(Func<StepStage> cbFunc) { MakeDecisionCallback = cbFunc; }
-    /* subfunction */ public virtual void setNextStepResetCallback(ICallable cbFunc) { NextStepResetCallback = cbFunc; }
-    /* subfunction */ public virtual void setTeleportCallback(ICallable cbFunc) { TeleportCallback = cbFunc; }
+    public virtual Vector3 PosAhead() { return transform.position + new Vector3(facing.x, 0, facing.y); }
+    public virtual Vector3 PosHalfAhead() { return transform.position + new Vector3(facing.x, 0, facing.y) / 2; }
+    public virtual void setTransitionCallback(ICallable cbFunc) { TransitionCallback = cbFunc; }
+    public virtual void setResetCallback(ICallable cbFunc) { ResetCallback = cbFunc; }
+    public virtual void setConditionsCallback(ICallable cbFunc) { ConditionsCallback = cbFunc; }
+    public virtual void setCastSpellCallback(Func<bool> cbFunc) { CastSpellCallback = cbFunc; }
+    public virtual void setMakeDecisionCallback(Func<StepStage> cbFunc) { MakeDecisionCallback = cbFunc; }
+    public virtual void setNextStepResetCallback(ICallable cbFunc) { NextStepResetCallback = cbFunc; }
+    public virtual void setTeleportCallback(ICallable cbFunc) { TeleportCallback = cbFunc; }
 
-    /* subfunction */ public virtual float getStep() { return myStep/relativeSpeed; }
+    public virtual float getStep() { return myStep/relativeSpeed; }
     private void setStep(float newStep) { myStep = newStep*relativeSpeed; }
     public virtual void CatchUpStep() { setStep(stepper.getStep()); }
-    /* subfunction */ public virtual void setSpeed(float newSpeed) { myStep *= newSpeed/relativeSpeed; relativeSpeed = newSpeed; }
+    public virtual void setSpeed(float newSpeed) { myStep *= newSpeed/relativeSpeed; relativeSpeed = newSpeed; }
 
     public virtual void TeleportRandom(int distance)
     {

@@ -34,7 +34,7 @@ public class SpellLanguage
 	private static void InitTranslator()
 	{
 		translator = new Dictionary<string, string>();
-		var associations/* of String[] */ = new String[][]{new String[]
+		var associations = new String[][]{new String[]
 		{
 			"strength1",
 			"strength2",
@@ -84,48 +84,48 @@ public class SpellLanguage
 		{
 			""
 		}};
-		var usedWords/* of String() */ = new List<String>();
-		for (var key/* of int */ = 0; key/* of int */ < associations.Length; key/* of int */++)
+		var usedWords = new List<String>();
+		for (var key = 0; key < associations.Length; key++)
 		{
-			var firstSeg/* of boolean */ = true;
-			for (var key3/* of int */ = 0; key3/* of int */ < associations[key/* of int */].Length; key3/* of int */++)
+			var firstSeg = true;
+			for (var key3 = 0; key3 < associations[key].Length; key3++)
 			{
-				bool cont/* of boolean */;
+				bool cont;
 				do
 				{
-					cont/* of boolean */ = false;
-					var ses/* of String */ = MakeAWord(firstSeg/* of boolean */);
-					if (usedWords/* of String() */.Contains(ses/* of String */))
+					cont = false;
+					var ses = MakeAWord(firstSeg);
+					if (usedWords.Contains(ses))
 					{
-						cont/* of boolean */ = true;
+						cont = true;
 						continue;
 					}
-					var value/* of String */ = associations[key/* of int */][key3/* of int */];
-					if (value/* of String */ == "attributes0")
+					var value = associations[key][key3];
+					if (value == "attributes0")
 					{
-						ses/* of String */ = "";
+						ses = "";
 					}
-					firstSeg/* of boolean */ = firstSeg/* of boolean */ && (ses/* of String */ != "");
-					translator/* of IDictionary */.Add(value/* of String */, ses/* of String */);
-					if (ses/* of String */ != "")
+					firstSeg = firstSeg && (ses != "");
+					translator.Add(value, ses);
+					if (ses != "")
 					{
-						usedWords/* of String() */.Add(ses/* of String */);
+						usedWords.Add(ses);
 					}
 				}
 				while (cont);
 			}
 		}
-		bool cont2/* of boolean */;
+		bool cont2;
 		do
 		{
-			cont2/* of boolean */ = false;
-			var s/* of String */ = MakeAWord(false, 10);
-			if (usedWords/* of String() */.Contains(s/* of String */))
+			cont2 = false;
+			var s = MakeAWord(false, 10);
+			if (usedWords.Contains(s))
 			{
-				cont2/* of boolean */ = true;
+				cont2 = true;
 				continue;
 			}
-			translator/* of IDictionary */[""] = s/* of String */;
+			translator[""] = s;
 			break;
 		}
 		while (cont2);
@@ -138,8 +138,8 @@ public class SpellLanguage
 	
 	private static string MakeAWord(bool CanBeBlank, int wordLength)
 	{
-		var word/* of String */ = "";
-		var vowels/* of char[] */ = new char[]{
+		var word = "";
+		var vowels = new char[]{
 			'a',
 			'e',
 			'i',
@@ -152,7 +152,7 @@ public class SpellLanguage
 			'u',
 			'y'
 		};
-		var startConsonants/* of String() */ = new String[]{
+		var startConsonants = new String[]{
 			"b",
 			"bl",
 			"br",
@@ -216,7 +216,7 @@ public class SpellLanguage
 			"y",
 			"z"
 		};
-		var endConsonants/* of String() */ = new String[]{
+		var endConsonants = new String[]{
 			"b",
 			"bb",
 			"bbs",
@@ -327,69 +327,69 @@ public class SpellLanguage
 			"x",
 			"z"
 		};
-		var nextType/* of WordSegmentTypes */ = WordSegmentTypes.EndConsonants;
+		var nextType = WordSegmentTypes.EndConsonants;
 		if (CanBeBlank && (UnityEngine.Random.Range(0, 4) == 0))
 		{
-			nextType/* of WordSegmentTypes */ = WordSegmentTypes.Finish;
+			nextType = WordSegmentTypes.Finish;
 		}
-		while (nextType/* of WordSegmentTypes */ != WordSegmentTypes.Finish)
+		while (nextType != WordSegmentTypes.Finish)
 		{
-			var switchValue/* of WordSegmentTypes */ = nextType/* of WordSegmentTypes */;
-			if (switchValue/* of WordSegmentTypes */ == WordSegmentTypes.StartConsonants)
+			var switchValue = nextType;
+			if (switchValue == WordSegmentTypes.StartConsonants)
 			{
-				word/* of String */ = word/* of String */ + vowels/* of char[] */[UnityEngine.Random.Range(0, vowels/* of char[] */.Length)];
-				nextType/* of WordSegmentTypes */ = WordSegmentTypes.Vowel;
+				word = word + vowels[UnityEngine.Random.Range(0, vowels.Length)];
+				nextType = WordSegmentTypes.Vowel;
 			}
-			else if (switchValue/* of WordSegmentTypes */ == WordSegmentTypes.Vowel)
+			else if (switchValue == WordSegmentTypes.Vowel)
 			{
-				var preventTripling/* of boolean */ = false;
-				if (word/* of String */.Length >= 2)
+				var preventTripling = false;
+				if (word.Length >= 2)
 				{
-					var list/* of List.<char> */ = new List<char>(vowels/* of char[] */);
-					if ((list/* of List.<char> */.Contains(word/* of String */[word/* of String */.Length - 1])) && (list/* of List.<char> */.Contains(word/* of String */[word/* of String */.Length - 2])))
+					var list = new List<char>(vowels);
+					if ((list.Contains(word[word.Length - 1])) && (list.Contains(word[word.Length - 2])))
 					{
-						preventTripling/* of boolean */ = true;
+						preventTripling = true;
 					}
 				}
-				if ((UnityEngine.Random.Range(0, 2) == 0) && (!preventTripling/* of boolean */))
+				if ((UnityEngine.Random.Range(0, 2) == 0) && (!preventTripling))
 				{
-					word/* of String */ = word/* of String */ + vowels/* of char[] */[UnityEngine.Random.Range(0, vowels/* of char[] */.Length)];
-					nextType/* of WordSegmentTypes */ = WordSegmentTypes.Vowel;
+					word = word + vowels[UnityEngine.Random.Range(0, vowels.Length)];
+					nextType = WordSegmentTypes.Vowel;
 				}
 				else
 				{
-					word/* of String */ = word/* of String */ + endConsonants/* of String() */[UnityEngine.Random.Range(0, endConsonants/* of String() */.Length)];
-					nextType/* of WordSegmentTypes */ = WordSegmentTypes.EndConsonants;
+					word = word + endConsonants[UnityEngine.Random.Range(0, endConsonants.Length)];
+					nextType = WordSegmentTypes.EndConsonants;
 				}
 			}
-			else if (switchValue/* of WordSegmentTypes */ == WordSegmentTypes.EndConsonants)
+			else if (switchValue == WordSegmentTypes.EndConsonants)
 			{
 				if (UnityEngine.Random.Range(0, 2) == 0)
 				{
-					var num/* of int */ = word/* of String */.Length == 0 ? 1 : 0;
-					word/* of String */ = word/* of String */ + vowels/* of char[] */[UnityEngine.Random.Range(0, vowels/* of char[] */.Length - num/* of int */)];
-					nextType/* of WordSegmentTypes */ = WordSegmentTypes.Vowel;
+					var num = word.Length == 0 ? 1 : 0;
+					word = word + vowels[UnityEngine.Random.Range(0, vowels.Length - num)];
+					nextType = WordSegmentTypes.Vowel;
 				}
 				else
 				{
-					var seg/* of String */ = startConsonants/* of String() */[UnityEngine.Random.Range(0, startConsonants/* of String() */.Length)];
-					if ((word/* of String */.Length > 0) && (word/* of String */[word/* of String */.Length - 1] == seg/* of String */[0]))
+					var seg = startConsonants[UnityEngine.Random.Range(0, startConsonants.Length)];
+					if ((word.Length > 0) && (word[word.Length - 1] == seg[0]))
 					{
-						word/* of String */ = word/* of String */.Substring(0, word/* of String */.Length - 1);
+						word = word.Substring(0, word.Length - 1);
 					}
-					word/* of String */ = word/* of String */ + seg/* of String */;
-					nextType/* of WordSegmentTypes */ = WordSegmentTypes.StartConsonants;
+					word = word + seg;
+					nextType = WordSegmentTypes.StartConsonants;
 				}
 			}
-			if ((word/* of String */.Length >= wordLength) || (UnityEngine.Random.Range(0, 4) == 0))
+			if ((word.Length >= wordLength) || (UnityEngine.Random.Range(0, 4) == 0))
 			{
-				if (nextType/* of WordSegmentTypes */ != WordSegmentTypes.StartConsonants)
+				if (nextType != WordSegmentTypes.StartConsonants)
 				{
-					nextType/* of WordSegmentTypes */ = WordSegmentTypes.Finish;
+					nextType = WordSegmentTypes.Finish;
 				}
 			}
 		}
-		return word/* of String */;
+		return word;
 	}
 	
 	[NonSerialized]
@@ -397,17 +397,17 @@ public class SpellLanguage
 	
 	private static void InitOrderizer()
 	{
-		var i/* of int */ = orderizer.Length - 1;
-		while (i/* of int */ > 0)
+		var i = orderizer.Length - 1;
+		while (i > 0)
 		{
-			var j/* of int */ = UnityEngine.Random.Range(0, i/* of int */ + 1);
-			if (j/* of int */ != i/* of int */)
+			var j = UnityEngine.Random.Range(0, i + 1);
+			if (j != i)
 			{
-				var temp/* of int */ = orderizer[i/* of int */];
-				orderizer[i/* of int */] = orderizer[j/* of int */];
-				orderizer[j/* of int */] = temp/* of int */;
+				var temp = orderizer[i];
+				orderizer[i] = orderizer[j];
+				orderizer[j] = temp;
 			}
-			i/* of int */ -= 1;
+			i -= 1;
 		}
 	}
 	
@@ -417,30 +417,30 @@ public class SpellLanguage
 		{
 			InitLanguage();
 		}
-		var name/* of String */ = new String[6];
-		name/* of String() */[0] = Translate(UnityRuntimeServices.GetTypeOf(effectType).ToString());
-		name/* of String() */[1] = TranslateStrength(strength);
-		name/* of String() */[2] = Translate(Enum.GetName(typeof(SpellTarget), targeting));
-		name/* of String() */[3] = TranslateAttributes(attributes);
-		name/* of String() */[4] = TranslateDuration(duration);
-		name/* of String() */[5] = " ";
-		var final/* of String */ = "";
-		for (var i/* of int */ = 0; i/* of int */ < orderizer.Length; i/* of int */++)
+		var name = new String[6];
+		name[0] = Translate(UnityRuntimeServices.GetTypeOf(effectType).ToString());
+		name[1] = TranslateStrength(strength);
+		name[2] = Translate(Enum.GetName(typeof(SpellTarget), targeting));
+		name[3] = TranslateAttributes(attributes);
+		name[4] = TranslateDuration(duration);
+		name[5] = " ";
+		var final = "";
+		for (var i = 0; i < orderizer.Length; i++)
 		{
-			var unabbreviated/* of String */ = name/* of String() */[orderizer[i/* of int */]];
-			if (abbreviate && final/* of String */.Length > 0 && unabbreviated/* of String */.Length > 0 && 
-				final/* of String */[final/* of String */.Length - 1] == unabbreviated/* of String */[0])
+			var unabbreviated = name[orderizer[i]];
+			if (abbreviate && final.Length > 0 && unabbreviated.Length > 0 && 
+				final[final.Length - 1] == unabbreviated[0])
 			{
-				final/* of String */ = final/* of String */.Substring(0, final/* of String */.Length - 1);
+				final = final.Substring(0, final.Length - 1);
 			}
-			final/* of String */ = final/* of String */ + unabbreviated/* of String */;
+			final = final + unabbreviated;
 		}
-		final/* of String */ = final/* of String */.Trim();
-		if (final/* of String */ == "")
+		final = final.Trim();
+		if (final == "")
 		{
-			final/* of String */ = Translate("");
+			final = Translate("");
 		}
-		return new System.Globalization.CultureInfo("en-US").TextInfo.ToTitleCase(final/* of String */);
+		return new System.Globalization.CultureInfo("en-US").TextInfo.ToTitleCase(final);
 	}
 	
 	private static string Translate(string strIn)

@@ -66,10 +66,10 @@ public class scriptPathfinder : MonoBehaviour
 	
 	public virtual void Start()
 	{
-		var stepperObj/* of GameObject */ = GameObject.Find("Stepper");
-		if (stepperObj/* of GameObject */)
+		var stepperObj = GameObject.Find("Stepper");
+		if (stepperObj)
 		{
-			levelCreator = stepperObj/* of GameObject */.GetComponent<scriptLevelCreate>();
+			levelCreator = stepperObj.GetComponent<scriptLevelCreate>();
 		}
 		if ((levelCreator) && (!levelCreator.dontGenerate))
 		{
@@ -100,112 +100,112 @@ public class scriptPathfinder : MonoBehaviour
 		{
 		}
 		while (openList.Count > 0 && !ConsumeOpenNode());
-		PathfindingNode path/* of PathfindingNode */ = null;
+		PathfindingNode path = null;
 		if (endNode.parent != null)
 		{
-			path/* of PathfindingNode */ = endNode;
-			while (path/* of PathfindingNode */ != null && path/* of PathfindingNode */ != startNode)
+			path = endNode;
+			while (path != null && path != startNode)
 			{
-				Path.Insert(0, new Vector3(path/* of PathfindingNode */.x, 0, path/* of PathfindingNode */.y));
-				path/* of PathfindingNode */ = path/* of PathfindingNode */.parent;
+				Path.Insert(0, new Vector3(path.x, 0, path.y));
+				path = path.parent;
 			}
 		}
 	}
 	
 	public virtual Vector3 NextPathNode()
 	{
-		Vector3 answer/* of Vector3 */;
+		Vector3 answer;
 		if (Path.Count == 0)
 		{
-			answer/* of Vector3 */ = transform.position;
+			answer = transform.position;
 		}
 		else
 		{
-			answer/* of Vector3 */ = Path[0];
+			answer = Path[0];
 			Path.RemoveAt(0);
 		}
-		return answer/* of Vector3 */;
+		return answer;
 	}
 	
 	private bool ConsumeOpenNode()
 	{
-		var node/* of PathfindingNode */ = openList[0];
+		var node = openList[0];
 		openList.RemoveAt(0);
-		node/* of PathfindingNode */.closed = true;
-		if (node/* of PathfindingNode */ == endNode)
+		node.closed = true;
+		if (node == endNode)
 		{
 			return true;
 		}
-		var dir/* of Vector2 */ = new Vector2(1, 0);
-		for (var i/* of int */ = 0; i/* of int */ < 4; i/* of int */++)
+		var dir = new Vector2(1, 0);
+		for (var i = 0; i < 4; i++)
 		{
-			AddOpenNode(node/* of PathfindingNode */.x + Mathf.RoundToInt(dir.x), node/* of PathfindingNode */.y + Mathf.RoundToInt(dir.y), node/* of PathfindingNode */);
-			dir/* of Vector2 */ = new Vector3(-dir.y, dir.x);
+			AddOpenNode(node.x + Mathf.RoundToInt(dir.x), node.y + Mathf.RoundToInt(dir.y), node);
+			dir = new Vector3(-dir.y, dir.x);
 		}
 		return false;
 	}
 	
-	private void AddOpenNode(int x/* of int */, int y/* of int */, PathfindingNode parent/* of PathfindingNode */)
+	private void AddOpenNode(int x, int y, PathfindingNode parent)
 	{
-		if (!CanMoveTo(x/* of int */, y/* of int */) && endNode.coords() != new Vector2(x/* of int */, y/* of int */))
+		if (!CanMoveTo(x, y) && endNode.coords() != new Vector2(x, y))
 		{
 			return;
 		}
-		var node/* of PathfindingNode */ = GetNode(x/* of int */, y/* of int */);
-		if (node/* of PathfindingNode */ == null)
+		var node = GetNode(x, y);
+		if (node == null)
 		{
-			node/* of PathfindingNode */ = new PathfindingNode(parent/* of PathfindingNode */, x/* of int */, y/* of int */, parent/* of PathfindingNode */.G + 1, Distance(new Vector2(x/* of int */, y/* of int */), endNode.coords()));
-			AddToRef(node/* of PathfindingNode */);
-			AddSortedToOpen(node/* of PathfindingNode */);
+			node = new PathfindingNode(parent, x, y, parent.G + 1, Distance(new Vector2(x, y), endNode.coords()));
+			AddToRef(node);
+			AddSortedToOpen(node);
 			return;
 		}
 		else
 		{
-			if (node/* of PathfindingNode */.closed)
+			if (node.closed)
 			{
 				return;
 			}
-			else if (node/* of PathfindingNode */.G > parent/* of PathfindingNode */.G + 1)
+			else if (node.G > parent.G + 1)
 			{
-				node/* of PathfindingNode */.NewParent(parent/* of PathfindingNode */);
-				openList.Remove(node/* of PathfindingNode */);
-				AddSortedToOpen(node/* of PathfindingNode */);
+				node.NewParent(parent);
+				openList.Remove(node);
+				AddSortedToOpen(node);
 			}
 		}
 	}
 	
-	private void AddSortedToOpen(PathfindingNode node/* of PathfindingNode */)
+	private void AddSortedToOpen(PathfindingNode node)
 	{
-		var i/* of int */ = 0;
-		while (i/* of int */ < openList.Count)
+		var i = 0;
+		while (i < openList.Count)
 		{
-			if ((openList[i/* of int */].F > node/* of PathfindingNode */.F) || ((openList[i/* of int */].F == node/* of PathfindingNode */.F) && (UnityEngine.Random.Range(0, 2) == 0)))
+			if ((openList[i].F > node.F) || ((openList[i].F == node.F) && (UnityEngine.Random.Range(0, 2) == 0)))
 			{
-				openList.Insert(i/* of int */, node/* of PathfindingNode */);
+				openList.Insert(i, node);
 				return;
 			}
-			i/* of int */++;
+			i++;
 		}
-		openList.Add(node/* of PathfindingNode */);
+		openList.Add(node);
 	}
 	
-	private void AddToRef(PathfindingNode node/* of PathfindingNode */)
+	private void AddToRef(PathfindingNode node)
 	{
-		nodeRef[node/* of PathfindingNode */.x + node/* of PathfindingNode */.y * dim] = node/* of PathfindingNode */;
+		nodeRef[node.x + node.y * dim] = node;
 	}
 	
-	private PathfindingNode GetNode(int x/* of int */, int y/* of int */)
+	private PathfindingNode GetNode(int x, int y)
 	{
-		return nodeRef.ContainsKey(x/* of int */ + y/* of int */ * dim) ? nodeRef[x/* of int */ + y/* of int */ * dim] : null;
+		return nodeRef.ContainsKey(x + y * dim) ? nodeRef[x + y * dim] : null;
 	}
 	
-	private int Distance(Vector2 start/* of Vector2 */, Vector2 end/* of Vector2 */)
+	private int Distance(Vector2 start, Vector2 end)
 	{
-		return Mathf.RoundToInt(System.Math.Abs(start/* of Vector2 */.x - end/* of Vector2 */.x) + System.Math.Abs(start/* of Vector2 */.y - end/* of Vector2 */.y));
+		return Mathf.RoundToInt(System.Math.Abs(start.x - end.x) + System.Math.Abs(start.y - end.y));
 	}
 	
-	private bool CanMoveTo(int x/* of int */, int y/* of int */)
+	private bool CanMoveTo(int x, int y)
 	{
-		return !ai.CanSee(new Vector3(x/* of int */, 0, y/* of int */)) ? levelCreator.AtMapPos(x/* of int */, y/* of int */) != ObjectKeyNames.Wall : levelCreator.CanMoveTo(x/* of int */, y/* of int */);
+		return !ai.CanSee(new Vector3(x, 0, y)) ? levelCreator.AtMapPos(x, y) != ObjectKeyNames.Wall : levelCreator.CanMoveTo(x, y);
 	}
 }
