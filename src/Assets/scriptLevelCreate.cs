@@ -267,11 +267,9 @@ public class scriptLevelCreate : MonoBehaviour {
 	public virtual int[] binaryAnd(int[] arr1, int[] arr2) {
 		ArrayList newArray = new ArrayList(arr2);
 		ArrayList roomsConnected = new ArrayList();
-		int ua;
-		foreach (int ua_loopVariable in arr1) {
-			ua = ua_loopVariable;
-			if (newArray.Contains(ua)) {
-				roomsConnected.Add(ua);
+		foreach (int room in arr1) {
+			if (newArray.Contains(room)) {
+				roomsConnected.Add(room);
 			}
 		}
 		return (int[])roomsConnected.ToArray(typeof(int));
@@ -280,11 +278,9 @@ public class scriptLevelCreate : MonoBehaviour {
 	public virtual int[] binaryAndNot(int[] arr1, int[] arr2) {
 		ArrayList newArray = new ArrayList(arr2);
 		ArrayList roomsConnected = new ArrayList();
-		int ua;
-		foreach (int ua_loopVariable in arr1) {
-			ua = ua_loopVariable;
-			if (!newArray.Contains(ua)) {
-				roomsConnected.Add(ua);
+		foreach (int room in arr1) {
+			if (!newArray.Contains(room)) {
+				roomsConnected.Add(room);
 			}
 		}
 		return (int[])roomsConnected.ToArray(typeof(int));
@@ -552,11 +548,9 @@ public class scriptLevelCreate : MonoBehaviour {
 
 	public virtual List<Bounds> RoomsContainingPoint(Vector3 pos) {
 		List<Bounds> roomsContainingPoint = new List<Bounds>();
-		Bounds ua;
-		foreach (Bounds ua_loopVariable in rooms) {
-			ua = ua_loopVariable;
-			if (ua.Contains(pos)) {
-				roomsContainingPoint.Add(ua);
+		foreach (Bounds room in rooms) {
+			if (room.Contains(pos)) {
+				roomsContainingPoint.Add(room);
 			}
 		}
 		return roomsContainingPoint;
@@ -564,11 +558,9 @@ public class scriptLevelCreate : MonoBehaviour {
 
 	public virtual List<Bounds> RoomsNotContainingPoint(Vector3 pos) {
 		List<Bounds> roomsNotContainingPoint = new List<Bounds>();
-		Bounds ua;
-		foreach (Bounds ua_loopVariable in rooms) {
-			ua = ua_loopVariable;
-			if (!ua.Contains(pos)) {
-				roomsNotContainingPoint.Add(ua);
+		foreach (Bounds room in rooms) {
+			if (!room.Contains(pos)) {
+				roomsNotContainingPoint.Add(room);
 			}
 		}
 		return roomsNotContainingPoint;
@@ -673,15 +665,13 @@ public class scriptLevelCreate : MonoBehaviour {
 				int[] connectedCloseRooms = binaryAnd (closeRooms, connectedRoomsArray ());
 				int connectedRoomTarget;
 				List<int> otherRooms = null;
-				int k;
 				if (connectedCloseRooms.Length > 0) {
 					connectedRoomTarget = connectedCloseRooms [UnityEngine.Random.Range(0, connectedCloseRooms.Length)];
 					ConnectRooms (rooms [i], rooms [connectedRoomTarget]);
 					if (connectedRooms [i] is int) {
 						otherRooms = nations [(int)connectedRooms [i]];
 						foreach (int otherRoom in otherRooms) {
-							k = otherRoom;
-							connectedRooms [k] = true;
+							connectedRooms [otherRoom] = true;
 						}
 					} else {
 						connectedRooms [i] = true;
@@ -696,8 +686,7 @@ public class scriptLevelCreate : MonoBehaviour {
 							if (connectedRooms [connectedRoomTarget] is int) {
 								otherRooms = nations [(int)connectedRooms [connectedRoomTarget]];
 								foreach (int otherRoom in otherRooms) {
-									k = otherRoom;
-									AddRoomToNationNum (k, (int)connectedRooms [i]);
+									AddRoomToNationNum (otherRoom, (int)connectedRooms [i]);
 								}
 							} else {
 								AddRoomToNationNum (connectedRoomTarget, (int)connectedRooms [i]);
@@ -729,12 +718,8 @@ public class scriptLevelCreate : MonoBehaviour {
 			float max = 0;
 			int[] maxPair = null;
 			int nationNumOfEndRoom = 0;
-			int a;
-			int c;
-			foreach (int a_loopVariable in unconnectedRooms) {
-				a = a_loopVariable;
-				foreach (int c_loopVariable in connectedRooms) {
-					c = c_loopVariable;
+			foreach (int a in unconnectedRooms) {
+				foreach (int c in connectedRooms) {
 					if (max == 0 || roomDistances[a][c] < max) {
 						max = roomDistances [a][c];
 						maxPair = new int[2] { a, c };
@@ -745,8 +730,7 @@ public class scriptLevelCreate : MonoBehaviour {
 			ConnectRooms(rooms[maxPair[0]], rooms[maxPair[1]]);
 			List<int> ourNation = nations[nationNumOfEndRoom];
 			foreach (int roomNum in ourNation) {
-				a = roomNum;
-				this.connectedRooms[a] = true;
+				this.connectedRooms[roomNum] = true;
 			}
 			AddToLoadingBar (5f / nations.Count);
 		} else {

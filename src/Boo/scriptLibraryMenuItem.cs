@@ -25,16 +25,16 @@ public class scriptLibraryMenuItem : scriptMenuItem
 
 	public virtual void Identify()
 	{
-		List<string> list;
-		List<Action> list2;
+		List<string> componentNames;
+		List<Action> identifyActions;
 		HideContextMenu();
-		list = new List<string>(Enum.GetNames(typeof(SpellComponent)));
-		list2 = new List<Action>();
-		for (int i = 0; i < list.Count; i++)
+		componentNames = new List<string>(Enum.GetNames(typeof(SpellComponent)));
+		identifyActions = new List<Action>();
+		for (int i = 0; i < componentNames.Count; i++)
 		{
 			Enum value;
 			value = (Enum)((IList)Enum.GetValues(typeof(SpellComponent)))[i];
-			list2.Add((Action)delegate
+			identifyActions.Add((Action)delegate
 			{
 				this.menu.SummonPrompt("What is the " + System.Enum.GetName(typeof(SpellComponent), value).ToLower() + " of this spell?", string.Empty, (Action<string>)delegate(string newID)
 				{
@@ -42,6 +42,6 @@ public class scriptLibraryMenuItem : scriptMenuItem
 				});
 			});
 		}
-		this.menu.SummonPopup("What would you like to identify?", list.ToArray(), list2.ToArray());
+		this.menu.SummonPopup("What would you like to identify?", componentNames.ToArray(), identifyActions.ToArray());
 	}
 }

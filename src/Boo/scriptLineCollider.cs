@@ -19,18 +19,18 @@ public class scriptLineCollider : scriptSpellTargetingCollider
 
 	public virtual void Init(Type spellEffect, TargetingFunc cbFunc)
 	{
-		SpellEffect[] array;
-		int num7;
-		array = Spell.SpellTypes();
-		num7 = 0;
-		while (num7 < array.Length && !object.Equals(array[num7].GetType(), spellEffect))
+		SpellEffect[] spellTypes;
+		int index;
+		spellTypes = Spell.SpellTypes();
+		index = 0;
+		while (index < spellTypes.Length && !object.Equals(spellTypes[index].GetType(), spellEffect))
 		{
-			num7++;
+			index++;
 		}
-		if (num7 < array.Length)
+		if (index < spellTypes.Length)
 		{
 			Transform effect;
-			effect = (Transform)UnityEngine.Object.Instantiate((UnityEngine.Object)spellEffects[num7], spellEffects[num7].position, spellEffects[num7].rotation);
+			effect = (Transform)UnityEngine.Object.Instantiate(spellEffects[index], spellEffects[index].position, spellEffects[index].rotation);
 			effect.SetParent(this.transform, false);
 			theParticles = effect.GetComponent<ParticleSystem>();
 			if ((bool)theParticles)

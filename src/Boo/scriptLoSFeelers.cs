@@ -23,11 +23,11 @@ public class scriptLoSFeelers : MonoBehaviour
 
 	public virtual void Start()
 	{
-		GameObject val;
-		val = GameObject.Find("Stepper");
-		if (val != null)
+		GameObject stepperObject;
+		stepperObject = GameObject.Find("Stepper");
+		if (stepperObject != null)
 		{
-			levelCreator = val.GetComponent<scriptLevelCreate>();
+			levelCreator = stepperObject.GetComponent<scriptLevelCreate>();
 		}
 	}
 
@@ -58,63 +58,58 @@ public class scriptLoSFeelers : MonoBehaviour
 
 	private void LookTo(int x0, int y0, int x1, int y1, int distance)
 	{
-		int num;
-		int num2;
-		int num3;
-		int num4;
-		int num5;
-		int num6;
-		int i;
-		string text;
+		int dx;
+		int dy;
+		int x;
+		int y;
+		int stepX;
+		int stepY;
+		int error;
+		string key;
 		if (!levelCreator)
 		{
 			return;
 		}
-		num = Mathf.Abs(x1 - x0);
-		num2 = Mathf.Abs(y1 - y0);
-		num3 = x0;
-		num4 = y0;
-		num5 = ((x1 <= x0) ? (-1) : 1);
-		num6 = ((y1 <= y0) ? (-1) : 1);
-		i = num - num2;
-		num *= 2;
-		num2 *= 2;
-		for (int num7 = distance + 1; num7 > 0; num7--)
+		dx = Mathf.Abs(x1 - x0);
+		dy = Mathf.Abs(y1 - y0);
+		x = x0;
+		y = y0;
+		stepX = ((x1 <= x0) ? (-1) : 1);
+		stepY = ((y1 <= y0) ? (-1) : 1);
+		error = dx - dy;
+		dx *= 2;
+		dy *= 2;
+		for (int stepsLeft = distance + 1; stepsLeft > 0; stepsLeft--)
 		{
-			text = num3 + "-" + num4;
-			if (!cachedLocs.ContainsKey(text))
+			key = x + "-" + y;
+			if (!cachedLocs.ContainsKey(key))
 			{
-				cachedLocs.Add(text, levelCreator.PlayerSees(num3, num4) == ObjectKeyNames.Wall ? 1 : 0);
+				cachedLocs.Add(key, levelCreator.PlayerSees(x, y) == ObjectKeyNames.Wall ? 1 : 0);
 			}
-			if (cachedLocs[text] == 1)
+			if (cachedLocs[key] == 1)
 			{
-				num7 = 0;
+				stepsLeft = 0;
 			}
-			if (i > 0)
+			if (error > 0)
 			{
-				num3 += num5;
-				i -= num2;
+				x += stepX;
+				error -= dy;
 			}
 			else
 			{
-				num4 += num6;
-				i += num;
+				y += stepY;
+				error += dx;
 			}
 		}
 	}
 
 	private void ResetDarkness()
 	{
-		string text;
-		string[] array;
+		string[] coords;
 		foreach (string key in cachedLocs.Keys)
 		{
-			text = key;
-			array = text.Split(new char[1]
-			{
-				"-"[0]
-			});
-			levelCreator.CantSee(UnityScript.Lang.UnityBuiltins.parseInt(array[0]), UnityScript.Lang.UnityBuiltins.parseInt(array[1]));
+			coords = key.Split('-');
+			levelCreator.CantSee(UnityScript.Lang.UnityBuiltins.parseInt(coords[0]), UnityScript.Lang.UnityBuiltins.parseInt(coords[1]));
 		}
 	}
 }

@@ -21,11 +21,11 @@ public class scriptLoadingScreen : MonoBehaviour
 
 	public virtual void Start()
 	{
-		Transform val;
-		val = transform.Find("Slider");
-		if ((bool)val)
+		Transform sliderTransform;
+		sliderTransform = transform.Find("Slider");
+		if ((bool)sliderTransform)
 		{
-			loadingSlider = val.GetComponent<Slider>();
+			loadingSlider = sliderTransform.GetComponent<Slider>();
 		}
 	}
 

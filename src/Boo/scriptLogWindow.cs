@@ -36,14 +36,14 @@ public class scriptLogWindow : MonoBehaviour
 
 	public virtual void Start()
 	{
-		Transform val;
+		Transform scrollbarTransform;
 		myImage = transform.GetComponent<Image>();
 		originalAlpha = myImage.color.a;
-		val = transform.Find("LogScrollbar");
-		if ((bool)val)
+		scrollbarTransform = transform.Find("LogScrollbar");
+		if ((bool)scrollbarTransform)
 		{
-			scrollbar = val.GetComponent<Scrollbar>();
-			scrollbarGroup = val.GetComponent<CanvasGroup>();
+			scrollbar = scrollbarTransform.GetComponent<Scrollbar>();
+			scrollbarGroup = scrollbarTransform.GetComponent<CanvasGroup>();
 			originalScrollAlpha = scrollbarGroup.alpha;
 		}
 		this.Revive();
@@ -80,25 +80,25 @@ public class scriptLogWindow : MonoBehaviour
 			UnityEngine.Object.Destroy(LogList[0].gameObject);
 			LogList.RemoveAt(0);
 		}
-		RectTransform val;
-		val = (RectTransform)UnityEngine.Object.Instantiate((UnityEngine.Object)textSample, textSample.position, textSample.rotation);
-		val.SetParent(textSample.parent);
-		val.localScale = Vector3.one;
-		val.gameObject.SetActive(true);
-		val.GetComponent<Text>().text = newStr;
-		LogList.Add(val);
+		RectTransform logLine;
+		logLine = (RectTransform)UnityEngine.Object.Instantiate((UnityEngine.Object)textSample, textSample.position, textSample.rotation);
+		logLine.SetParent(textSample.parent);
+		logLine.localScale = Vector3.one;
+		logLine.gameObject.SetActive(true);
+		logLine.GetComponent<Text>().text = newStr;
+		LogList.Add(logLine);
 	}
 
 	public virtual void Revive()
 	{
-		scriptFadeLog val2;
+		scriptFadeLog fadeLog;
 		fadeOutTimer = fadeOutDelay + fadeOutTime;
-		foreach (Transform val in LogList)
+		foreach (Transform logLine in LogList)
 		{
-			val2 = val.GetComponent<scriptFadeLog>();
-			if ((bool)val2)
+			fadeLog = logLine.GetComponent<scriptFadeLog>();
+			if ((bool)fadeLog)
 			{
-				val2.Revive();
+				fadeLog.Revive();
 			}
 		}
 	}

@@ -117,16 +117,16 @@ public class scriptTownMenu : scriptMenu {
             monieTracker.text= scriptPlayer.GetMonies() + "₭";
         foreach (Text etherTracker in etherTrackers)
             etherTracker.text= scriptPlayer.GetEther().ToString();
-        foreach (Transform juh in SellList) {
-            GameObject.Destroy(juh.gameObject);
+        foreach (Transform entry in SellList) {
+            GameObject.Destroy(entry.gameObject);
         }
         SellList.Clear();
-        foreach (Transform juh in BuyList) {
-            GameObject.Destroy(juh.gameObject);
+        foreach (Transform entry in BuyList) {
+            GameObject.Destroy(entry.gameObject);
         }
         BuyList.Clear();
-        foreach (Transform juh in UpgradeList) {
-            GameObject.Destroy(juh.gameObject);
+        foreach (Transform entry in UpgradeList) {
+            GameObject.Destroy(entry.gameObject);
         }
         UpgradeList.Clear();
         ///Add new entries

@@ -73,9 +73,9 @@ public class scriptWall : scriptCharacter {
 		transform.tag = "Corpse";
 		transform.gameObject.layer = 0;
 
-		Transform aCube = transform.Find("mmQuad");
-		if(aCube)
-			Destroy(aCube.gameObject);
+		Transform aQuad = transform.Find("mmQuad");
+		if(aQuad)
+			Destroy(aQuad.gameObject);
 
 		conditions.Clear();
 		ChangePosition(-1, -1);

@@ -63,9 +63,9 @@ public class InventoryItem
 
 	public virtual Transform ToItem(Transform itemPrototype, Vector3 position)
 	{
-		Transform transform = (Transform)UnityEngine.Object.Instantiate(itemPrototype, position, itemPrototype.rotation);
-		transform.GetComponent<scriptItem>().setItem(type, spell, count, isIdentified);
-		return transform;
+		Transform dropped = (Transform)UnityEngine.Object.Instantiate(itemPrototype, position, itemPrototype.rotation);
+		dropped.GetComponent<scriptItem>().setItem(type, spell, count, isIdentified);
+		return dropped;
 	}
 
 	public virtual bool CanBeUsed() => type <= ItemType.HealthPotion && type != ItemType.Spell;

@@ -33,13 +33,13 @@ public class SpellBuildWall : SpellEffect
 	public override string Affect(int strength, Vector3 targetPos, ICallable cbFunc, int duration)
 	{
 		PlayParticleEffectAt(targetPos);
-		scriptLevelCreate levelCreator = GetLevelCreator();
+		scriptLevelCreate creator = GetLevelCreator();
 		int x = Mathf.RoundToInt(targetPos.x);
 		int z = Mathf.RoundToInt(targetPos.z);
 		string result = null;
-		if ((bool)levelCreator && levelCreator.AtMapPos(x, z) == ObjectKeyNames.Blank && (UnityEngine.Object)levelCreator.getLevelMovingObject(x, z) == (UnityEngine.Object)null)
+		if (creator && creator.AtMapPos(x, z) == ObjectKeyNames.Blank && creator.getLevelMovingObject(x, z) == null)
 		{
-			levelCreator.SetAtMapPos(x, z, ObjectKeyNames.Wall, (Transform)null);
+			creator.SetAtMapPos(x, z, ObjectKeyNames.Wall, null);
 			result = "A wall has been built.";
 		}
 		cbFunc.Call(new object[0]);

@@ -123,19 +123,17 @@ public class scriptMenu : MonoBehaviour {
     for(int i = 0; i < MenuTabs.Length; i++) {
       Text tabText = MenuTabs[i].GetComponentInChildren<Text>();
       if(i == page) {
-        float val = 0.1f;
-        Color valcolor = MenuTabs[i].color;
-        valcolor.a = val;
-        MenuTabs[i].color = valcolor;
+        Color tabColor = MenuTabs[i].color;
+        tabColor.a = 0.1f;
+        MenuTabs[i].color = tabColor;
 
         tabText.color = new Color(255, 255, 255, 255);
         
       }
       else {
-        float val = tabOrigAlpha;
-        Color valcolor = MenuTabs[i].color;
-        valcolor.a = val;
-        MenuTabs[i].color = valcolor;
+        Color tabColor = MenuTabs[i].color;
+        tabColor.a = tabOrigAlpha;
+        MenuTabs[i].color = tabColor;
         
         tabText.color = tabTextOrigColor;
         

@@ -85,50 +85,50 @@ public class SpellLanguage
 			""
 		}};
 		var usedWords = new List<String>();
-		for (var key = 0; key < associations.Length; key++)
+		for (var group = 0; group < associations.Length; group++)
 		{
 			var firstSeg = true;
-			for (var key3 = 0; key3 < associations[key].Length; key3++)
+			for (var entry = 0; entry < associations[group].Length; entry++)
 			{
-				bool cont;
+				bool retry;
 				do
 				{
-					cont = false;
-					var ses = MakeAWord(firstSeg);
-					if (usedWords.Contains(ses))
+					retry = false;
+					var word = MakeAWord(firstSeg);
+					if (usedWords.Contains(word))
 					{
-						cont = true;
+						retry = true;
 						continue;
 					}
-					var value = associations[key][key3];
+					var value = associations[group][entry];
 					if (value == "attributes0")
 					{
-						ses = "";
+						word = "";
 					}
-					firstSeg = firstSeg && (ses != "");
-					translator.Add(value, ses);
-					if (ses != "")
+					firstSeg = firstSeg && (word != "");
+					translator.Add(value, word);
+					if (word != "")
 					{
-						usedWords.Add(ses);
+						usedWords.Add(word);
 					}
 				}
-				while (cont);
+				while (retry);
 			}
 		}
-		bool cont2;
+		bool retryFallback;
 		do
 		{
-			cont2 = false;
+			retryFallback = false;
 			var s = MakeAWord(false, 10);
 			if (usedWords.Contains(s))
 			{
-				cont2 = true;
+				retryFallback = true;
 				continue;
 			}
 			translator[""] = s;
 			break;
 		}
-		while (cont2);
+		while (retryFallback);
 	}
 	
 	private static string MakeAWord(bool CanBeBlank)
@@ -366,8 +366,8 @@ public class SpellLanguage
 			{
 				if (UnityEngine.Random.Range(0, 2) == 0)
 				{
-					var num = word.Length == 0 ? 1 : 0;
-					word = word + vowels[UnityEngine.Random.Range(0, vowels.Length - num)];
+					var skipY = word.Length == 0 ? 1 : 0;
+					word = word + vowels[UnityEngine.Random.Range(0, vowels.Length - skipY)];
 					nextType = WordSegmentTypes.Vowel;
 				}
 				else
