@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityScript.Lang;
 
 
 [Serializable]
@@ -34,7 +33,7 @@ public class scriptLoadingScreen : MonoBehaviour
 		if ((bool)loadingText && (bool)loadingSlider)
 		{
 			loadingSlider.value = totalLoaded;
-			loadingText.text = "Loading: " + UnityBuiltins.parseInt(totalLoaded) + "%";
+			loadingText.text = "Loading: " + (int)totalLoaded + "%";
 		}
 	}
 

@@ -1,7 +1,6 @@
 using System; 
 using System.Collections.Generic;
 using UnityEngine;
-using UnityScript.Lang;
 
 [Serializable]
 public class scriptPlayer : MonoBehaviour
@@ -156,7 +155,7 @@ public class scriptPlayer : MonoBehaviour
 
 	public static void AddUpgrade(Upgrades addMe)
 	{
-		upgrades = upgrades | (Convert.ToInt64(1) << UnityBuiltins.parseInt((int)addMe));
+		upgrades = upgrades | (1L << (int)addMe);
 	}
 
 	public static bool HasUpgrades(Upgrades[] upgs)
@@ -169,7 +168,7 @@ public class scriptPlayer : MonoBehaviour
 
 	public static bool HasUpgrade(Upgrades upg)
 	{
-		return (upgrades & (Convert.ToInt64(1) << UnityBuiltins.parseInt((int)upg))) > 0;
+		return (upgrades & (1L << (int)upg)) > 0;
 	}
 
 	public virtual int GetHealth()

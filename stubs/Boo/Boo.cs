@@ -1,6 +1,5 @@
-// Stand-in for Boo's runtime library (no registry serves Boo.Lang): the callable interface, Hash, and the string/equality helpers converted Boo code calls.
+// Stand-in for Boo's runtime library (no registry serves Boo.Lang): the callable interface, Hash, and the equality helper converted Boo code calls.
 using System;
-using System.Globalization;
 
 namespace Boo.Lang
 {
@@ -18,10 +17,6 @@ namespace Boo.Lang.Runtime
 {
     public static class RuntimeServices
     {
-        public static string op_Addition(string lhs, string rhs) => (lhs ?? "") + (rhs ?? "");
-
-        public static string op_Addition(string lhs, object rhs) => (lhs ?? "") + Convert.ToString(rhs, CultureInfo.InvariantCulture);
-
         // Boo's ==: null-safe Equals.
         public static bool EqualityOperator(object lhs, object rhs)
         {

@@ -1,5 +1,4 @@
-// Stand-in for UnityScript's runtime library (no registry serves UnityScript.Lang): parseInt and GetTypeOf as converted UnityScript code calls them.
-using System;
+// Stand-in for UnityScript's runtime library (no registry serves UnityScript.Lang): parseInt as converted UnityScript code calls it.
 using System.Text.RegularExpressions;
 
 namespace UnityScript.Lang
@@ -12,14 +11,5 @@ namespace UnityScript.Lang
             Match number = Regex.Match(value ?? "", @"^\s*[-+]?\d+");
             return number.Success ? int.Parse(number.Value) : 0;
         }
-
-        public static int parseInt(float value) => (int)value;
-
-        public static int parseInt(int value) => value;
-    }
-
-    public static class UnityRuntimeServices
-    {
-        public static Type GetTypeOf(object o) => o?.GetType();
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using Boo.Lang.Runtime;
 using UnityEngine;
-using UnityScript.Lang;
 
 [Serializable]
 public class scriptTractor : MonoBehaviour {
@@ -86,7 +85,7 @@ public class scriptTractor : MonoBehaviour {
         Vector3 oldRight= transform.right;
         if (stepsInOneDirection >= 2)
             if (majorDir == transform.forward)///The main chance of turning randomly
-                transform.Rotate(Vector3.up * UnityBuiltins.parseInt((UnityEngine.Random.Range(-LeavingDegrees,LeavingDegrees+1) / LeavingDegrees) * 90));
+                transform.Rotate(Vector3.up * ((UnityEngine.Random.Range(-LeavingDegrees,LeavingDegrees+1) / LeavingDegrees) * 90));
             else if (Mathf.RoundToInt(Vector3.Dot(majorDir,transform.forward)) == -1)///To be sure it doesnt walk like an idiot in the minor range
                 transform.rotation= Quaternion.LookRotation(MinorDirection());
             else if (UnityEngine.Random.Range(0.0f,1.0f) <= LeavingProb)///A probability of turning to the major route thus not walking completely off course

@@ -1,7 +1,5 @@
 using System;
-using Boo.Lang.Runtime;
 using UnityEngine;
-using UnityScript.Lang;
 
 [Serializable]
 public class InventoryItem
@@ -80,7 +78,7 @@ public class InventoryItem
 		int spellIndex = 0;
 		for (int i = 0; i < spellTypes.Length; i++)
 		{
-			if (RuntimeServices.EqualityOperator(UnityRuntimeServices.GetTypeOf(spellTypes[i]), typeof(SpellHeal)))
+			if (spellTypes[i].GetType() == typeof(SpellHeal))
 			{
 				spellIndex = i;
 				break;
@@ -98,7 +96,7 @@ public class InventoryItem
 		int spellIndex = 0;
 		for (int i = spellTypes.Length - 1; i >= 0; i += -1)
 		{
-			if (RuntimeServices.EqualityOperator(UnityRuntimeServices.GetTypeOf(spellTypes[i]), typeof(SpellIdentify)))
+			if (spellTypes[i].GetType() == typeof(SpellIdentify))
 			{
 				spellIndex = i;
 				break;
@@ -116,7 +114,7 @@ public class InventoryItem
 		int spellIndex = 0;
 		for (int i = spellTypes.Length - 1; i >= 0; i += -1)
 		{
-			if (RuntimeServices.EqualityOperator(UnityRuntimeServices.GetTypeOf(spellTypes[i]), typeof(SpellRestoreEnergy)))
+			if (spellTypes[i].GetType() == typeof(SpellRestoreEnergy))
 			{
 				spellIndex = i;
 				break;
@@ -134,7 +132,7 @@ public class InventoryItem
 		int spellIndex = 0;
 		for (int i = spellTypes.Length - 1; i >= 0; i += -1)
 		{
-			if (RuntimeServices.EqualityOperator(UnityRuntimeServices.GetTypeOf(spellTypes[i]), typeof(SpellReturn)))
+			if (spellTypes[i].GetType() == typeof(SpellReturn))
 			{
 				spellIndex = i;
 				break;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 [Serializable]
@@ -44,14 +43,14 @@ public class Item
 		}
 		if (!SpriteCatalogue.ContainsKey(spriteName))
 		{
-			Sprite[] sprites = Resources.LoadAll<Sprite>(RuntimeServices.op_Addition("Items/", spriteName));
+			Sprite[] sprites = Resources.LoadAll<Sprite>("Items/" + spriteName);
 			if (sprites.Length > 0)
 			{
 				SpriteCatalogue[spriteName] = sprites[0];
 			}
 			else
 			{
-				MonoBehaviour.print(RuntimeServices.op_Addition("No sprites loaded! Items/", spriteName));
+				MonoBehaviour.print("No sprites loaded! Items/" + spriteName);
 				SpriteCatalogue[spriteName] = null;
 			}
 		}

@@ -1,6 +1,5 @@
 using System;
 using Boo.Lang;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 [Serializable]
@@ -11,15 +10,15 @@ public class SpellContinuous : SpellEffect
 	public override string Affect(int strength, GameObject target, ICallable cbFunc, int duration)
 	{
 		scriptCharacter character = target.GetComponent<scriptCharacter>();
-		string text = string.Empty;
+		string message = string.Empty;
 		if ((bool)character)
 		{
 			character.AddCondition(new Condition(Proc, duration, strength, NAME(), Expiry));
-			text = RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(character.getNameProgressive(), " been affected by <color="), DamageColor()), ">"), NAME()), ".</color>");
+			message = character.getNameProgressive() + " been affected by <color=" + DamageColor() + ">" + NAME() + ".</color>";
 		}
 		PlayParticleEffect(target.transform);
 		cbFunc.Call(new object[0]);
-		return text;
+		return message;
 	}
 
 	protected virtual string Proc(int strength, scriptCharacter character)
@@ -28,7 +27,7 @@ public class SpellContinuous : SpellEffect
 		return "Poik poik!";
 	}
 
-	protected virtual string Expiry() => RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("<color=", DamageColor()), ">"), NAME()), "</color> has expired.");
+	protected virtual string Expiry() => "<color=" + DamageColor() + ">" + NAME() + "</color> has expired.";
 
 	public virtual string DamageColor() => "#ff5555ff";
 }

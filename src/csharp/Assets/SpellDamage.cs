@@ -1,6 +1,5 @@
 using System;
 using Boo.Lang;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 [Serializable]
@@ -14,7 +13,7 @@ public class SpellDamage : SpellEffect
 		int damage = DealDamage(strength, target);
 		scriptCharacter character = target.GetComponent<scriptCharacter>();
 		cbFunc.Call(new object[0]);
-		return RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(!(bool)character ? RuntimeServices.op_Addition(target.name, " has") : character.getNameProgressive(), " received <color="), DamageColor()), ">"), Mathf.Abs(damage).ToString()), " "), NAME()), "</color>");
+		return (!character ? target.name + " has" : character.getNameProgressive()) + " received <color=" + DamageColor() + ">" + Mathf.Abs(damage).ToString() + " " + NAME() + "</color>";
 	}
 
 	protected virtual int DealDamage(int strength, GameObject target)

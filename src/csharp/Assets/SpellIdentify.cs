@@ -1,6 +1,5 @@
 using System;
 using Boo.Lang;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 [Serializable]
@@ -16,7 +15,7 @@ public class SpellIdentify : SpellEffect
 		{
 			menuItem.IdentifyRandom();
 			cbFunc.Call(new object[0]);
-			result = RuntimeServices.op_Addition(menuItem.getName(), " has been identified.");
+			result = menuItem.getName() + " has been identified.";
 		}
 		else
 		{

@@ -1,5 +1,4 @@
 using System;
-using Boo.Lang.Runtime;
 
 [Serializable]
 public class SpellPoison : SpellContinuous
@@ -11,7 +10,7 @@ public class SpellPoison : SpellContinuous
 		PlayParticleEffect(character.transform);
 		int damage = (strength + 2) / 3;
 		character.AdjustHealth(-damage);
-		return RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(character.getName(), !(character.getName() == "You") ? " takes " : " take "), "<color="), DamageColor()), ">"), damage), " poison damage.</color>");
+		return character.getName() + (character.getName() != "You" ? " takes " : " take ") + "<color=" + DamageColor() + ">" + damage + " poison damage.</color>";
 	}
 
 	public override string DamageColor() => "#cc55ccff";

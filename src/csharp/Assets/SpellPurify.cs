@@ -1,6 +1,5 @@
 using System;
 using Boo.Lang;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 [Serializable]
@@ -11,13 +10,13 @@ public class SpellPurify : SpellEffect
 	public override string Affect(int strength, GameObject target, ICallable cbFunc, int duration)
 	{
 		PlayParticleEffect(target.transform);
-		string text = string.Empty;
+		string suffix = string.Empty;
 		scriptCharacter character = target.GetComponent<scriptCharacter>();
 		if ((bool)character && !character.PurifyConditions(strength))
 		{
-			text = ", but not all conditions could be removed";
+			suffix = ", but not all conditions could be removed";
 		}
 		cbFunc.Call(new object[0]);
-		return RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(!(bool)character ? RuntimeServices.op_Addition(target.name, " has") : character.getNameProgressive(), " been <color=#ffffffff>purified</color>"), text), ".");
+		return (!character ? target.name + " has" : character.getNameProgressive()) + " been <color=#ffffffff>purified</color>" + suffix + ".";
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using Boo.Lang.Runtime;
 
 [Serializable]
 public class SpellRegeneration : SpellContinuous
@@ -10,7 +9,7 @@ public class SpellRegeneration : SpellContinuous
 	{
 		PlayParticleEffect(character.transform);
 		int amount = (strength + 2) / 3;
-		return RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(character.getName(), !(character.getName() == "You") ? " receives " : " receive "), "<color="), DamageColor()), ">"), character.AdjustHealth(amount)), " healing.</color>");
+		return character.getName() + (character.getName() != "You" ? " receives " : " receive ") + "<color=" + DamageColor() + ">" + character.AdjustHealth(amount) + " healing.</color>";
 	}
 
 	public override string DamageColor() => "#55ff55ff";

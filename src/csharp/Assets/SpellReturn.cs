@@ -1,6 +1,5 @@
 using System;
 using Boo.Lang;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 [Serializable]
@@ -26,6 +25,6 @@ public class SpellReturn : SpellEffect
 		{
 			isPlayer = character.getName() == "You";
 		}
-		return ((!isPlayer) ? RuntimeServices.op_Addition(!(bool)character ? target.name : character.getName(), " is") : "You are") + " returning to town.";
+		return (!isPlayer ? (!character ? target.name : character.getName()) + " is" : "You are") + " returning to town.";
 	}
 }

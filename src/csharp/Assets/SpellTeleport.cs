@@ -1,6 +1,5 @@
 using System;
 using Boo.Lang;
-using Boo.Lang.Runtime;
 using UnityEngine;
 
 [Serializable]
@@ -19,6 +18,6 @@ public class SpellTeleport : SpellEffect
 		}
 		scriptCharacter character = target.GetComponent<scriptCharacter>();
 		cbFunc.Call(new object[0]);
-		return RuntimeServices.op_Addition(!(bool)character ? RuntimeServices.op_Addition(target.name, " has") : character.getNameProgressive(), " teleported");
+		return (!character ? target.name + " has" : character.getNameProgressive()) + " teleported";
 	}
 }

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Boo.Lang.Runtime;
-using UnityScript.Lang;
 
 [Serializable]
 public class SpellLanguage
@@ -418,7 +416,7 @@ public class SpellLanguage
 			InitLanguage();
 		}
 		var name = new String[6];
-		name[0] = Translate(UnityRuntimeServices.GetTypeOf(effectType).ToString());
+		name[0] = Translate(effectType.GetType().ToString());
 		name[1] = TranslateStrength(strength);
 		name[2] = Translate(Enum.GetName(typeof(SpellTarget), targeting));
 		name[3] = TranslateAttributes(attributes);
