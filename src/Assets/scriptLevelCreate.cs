@@ -64,7 +64,7 @@ public class scriptLevelCreate : MonoBehaviour {
 			floorNumber++;
 			floorNumber = Mathf.Min(floorNumber, enemiesPerLevel.Length - 1);
 			numRooms = Mathf.RoundToInt(UnityEngine.Random.Range(1, 5 + (floorNumber / 5)) * UnityEngine.Random.Range(1f, 2f));
-			float rootNumRooms = Mathf.Sqrt((float)numRooms);
+			float rootNumRooms = Mathf.Sqrt(numRooms);
 			int totalDim = (int)UnityEngine.Random.Range(rootNumRooms * 20, rootNumRooms * 40);
 			if (numRooms == 1) {
 				this.roomSizeMin = totalDim / 2;
@@ -142,7 +142,7 @@ public class scriptLevelCreate : MonoBehaviour {
 			break;
 		case LevelCreatorState.ClearLoadingScreen:
 			if (loadingScreen) loadingScreen.SetActive(false);
-			Camera.main.cullingMask = (int)originalCullMask;
+			Camera.main.cullingMask = originalCullMask;
 			state = LevelCreatorState.Finished;
 			break;
 		}
@@ -169,7 +169,7 @@ public class scriptLevelCreate : MonoBehaviour {
 		return this.levelMap.GetLength(d);
 	}
 
-	public virtual global::UnityEngine.Transform getLevelMovingObject(int x, int y)
+	public virtual Transform getLevelMovingObject(int x, int y)
 	{
 		if (levelMovingObjects == null) {
 			return null;
@@ -357,7 +357,7 @@ public class scriptLevelCreate : MonoBehaviour {
 			darknessBlocks [x, y].gameObject.SetActive (false);
 		}
 		levelMapSeen [x, y] = true;
-		if (levelMap [x, y] > 0) {
+		if (levelMap [x, y] > ObjectKeyNames.Blank) {
 			if (levelMapObjects [x, y] == null) {
 				InstantiateAt (x, y);
 			}
@@ -451,7 +451,7 @@ public class scriptLevelCreate : MonoBehaviour {
 	}
 
 	private void InstantiateAt(int x, int y) {
-		if (levelMap[x, y] > 0) {
+		if (levelMap[x, y] > ObjectKeyNames.Blank) {
 			levelMapObjects[x, y] = Instantiate(
 				objectKey[(int)levelMap[x, y] - 1],
 				new Vector3(x, 0, y),
@@ -871,7 +871,7 @@ public class scriptLevelCreate : MonoBehaviour {
 				if (levelMap[buildingRow, i] == ObjectKeyNames.Enemy) {
 					InstantiateEnemy(buildingRow, i);
 				}
-				if (levelMap[buildingRow, i] > 0 && !IsInaccessible(buildingRow, i)) {
+				if (levelMap[buildingRow, i] > ObjectKeyNames.Blank && !IsInaccessible(buildingRow, i)) {
 					//hold off until needed
 					InstantiateAt(buildingRow, i);
 				}

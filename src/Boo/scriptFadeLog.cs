@@ -31,7 +31,7 @@ public class scriptFadeLog : MonoBehaviour
 	{
 		Color color;
 		fadeOutTimer = Mathf.Max(0, fadeOutTimer - Time.deltaTime);
-		if ((bool)myText)
+		if (myText)
 		{
 			color = myText.color;
 			color.a = Mathf.Min(1, fadeOutTimer / fadeOutTime);

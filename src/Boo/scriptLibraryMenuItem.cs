@@ -34,9 +34,9 @@ public class scriptLibraryMenuItem : scriptMenuItem
 		{
 			Enum value;
 			value = (Enum)((IList)Enum.GetValues(typeof(SpellComponent)))[i];
-			identifyActions.Add((Action)delegate
+			identifyActions.Add(delegate
 			{
-				this.menu.SummonPrompt("What is the " + System.Enum.GetName(typeof(SpellComponent), value).ToLower() + " of this spell?", string.Empty, (Action<string>)delegate(string newID)
+				this.menu.SummonPrompt("What is the " + System.Enum.GetName(typeof(SpellComponent), value).ToLower() + " of this spell?", string.Empty, delegate(string newID)
 				{
 					this.menu.SelfIdentifySpell(myName, (SpellComponent)value, newID);
 				});

@@ -33,7 +33,7 @@ public class scriptLineCollider : scriptSpellTargetingCollider
 			effect = (Transform)UnityEngine.Object.Instantiate(spellEffects[index], spellEffects[index].position, spellEffects[index].rotation);
 			effect.SetParent(this.transform, false);
 			theParticles = effect.GetComponent<ParticleSystem>();
-			if ((bool)theParticles)
+			if (theParticles)
 			{
 				theParticles.Clear();
 				theParticles.Simulate(0.0001f, false, true);
@@ -50,7 +50,7 @@ public class scriptLineCollider : scriptSpellTargetingCollider
 			transform.position += 15f * transform.forward * Time.deltaTime;
 			GameObject target;
 			target = getTarget();
-			if ((bool)target)
+			if (target)
 			{
 				this.EndMe();
 				hitCallback(new GameObject[1]
@@ -62,7 +62,7 @@ public class scriptLineCollider : scriptSpellTargetingCollider
 				});
 			}
 		}
-		else if ((bool)theParticles)
+		else if (theParticles)
 		{
 			if (theParticles.particleCount == 0)
 			{
@@ -78,7 +78,7 @@ public class scriptLineCollider : scriptSpellTargetingCollider
 	private void EndMe()
 	{
 		ended = true;
-		if ((bool)theParticles)
+		if (theParticles)
 		{
 			theParticles.Stop();
 		}

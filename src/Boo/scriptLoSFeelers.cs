@@ -36,7 +36,7 @@ public class scriptLoSFeelers : MonoBehaviour
 		int a;
 		int b;
 		int i;
-		if ((bool)levelCreator && !levelCreator.dontGenerate && levelCreator.getState() == LevelCreatorState.Finished)
+		if (levelCreator && !levelCreator.dontGenerate && levelCreator.getState() == LevelCreatorState.Finished)
 		{
 			this.ResetDarkness();
 			cachedLocs.Clear();

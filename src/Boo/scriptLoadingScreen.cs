@@ -22,7 +22,7 @@ public class scriptLoadingScreen : MonoBehaviour
 	{
 		Transform sliderTransform;
 		sliderTransform = transform.Find("Slider");
-		if ((bool)sliderTransform)
+		if (sliderTransform)
 		{
 			loadingSlider = sliderTransform.GetComponent<Slider>();
 		}
@@ -30,7 +30,7 @@ public class scriptLoadingScreen : MonoBehaviour
 
 	public virtual void Update()
 	{
-		if ((bool)loadingText && (bool)loadingSlider)
+		if (loadingText && loadingSlider)
 		{
 			loadingSlider.value = totalLoaded;
 			loadingText.text = "Loading: " + (int)totalLoaded + "%";

@@ -40,7 +40,7 @@ public class scriptLogWindow : MonoBehaviour
 		myImage = transform.GetComponent<Image>();
 		originalAlpha = myImage.color.a;
 		scrollbarTransform = transform.Find("LogScrollbar");
-		if ((bool)scrollbarTransform)
+		if (scrollbarTransform)
 		{
 			scrollbar = scrollbarTransform.GetComponent<Scrollbar>();
 			scrollbarGroup = scrollbarTransform.GetComponent<CanvasGroup>();
@@ -61,13 +61,13 @@ public class scriptLogWindow : MonoBehaviour
 		{
 			fadeOutTimer = Mathf.Max(0, fadeOutTimer - Time.deltaTime);
 		}
-		if ((bool)myImage)
+		if (myImage)
 		{
 			color = myImage.color;
 			color.a = originalAlpha * Mathf.Min(1, fadeOutTimer / fadeOutTime);
 			myImage.color = color;
 		}
-		if ((bool)scrollbarGroup)
+		if (scrollbarGroup)
 		{
 			scrollbarGroup.alpha = originalScrollAlpha * Mathf.Min(1, fadeOutTimer / fadeOutTime);
 		}
@@ -81,7 +81,7 @@ public class scriptLogWindow : MonoBehaviour
 			LogList.RemoveAt(0);
 		}
 		RectTransform logLine;
-		logLine = (RectTransform)UnityEngine.Object.Instantiate((UnityEngine.Object)textSample, textSample.position, textSample.rotation);
+		logLine = (RectTransform)UnityEngine.Object.Instantiate(textSample, textSample.position, textSample.rotation);
 		logLine.SetParent(textSample.parent);
 		logLine.localScale = Vector3.one;
 		logLine.gameObject.SetActive(true);
@@ -96,7 +96,7 @@ public class scriptLogWindow : MonoBehaviour
 		foreach (Transform logLine in LogList)
 		{
 			fadeLog = logLine.GetComponent<scriptFadeLog>();
-			if ((bool)fadeLog)
+			if (fadeLog)
 			{
 				fadeLog.Revive();
 			}

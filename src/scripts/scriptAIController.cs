@@ -91,10 +91,10 @@ public class scriptAIController : scriptCharacterController {
 		yield return null;
 		if(wizardness) {
 			if(hasStarterSpell) {
-				wizardness.MemorizeSpell(Spell.New(true) as Spell, false);
+				wizardness.MemorizeSpell(Spell.New(true), false);
 			}
 			for (int i = 0; i < spellNumber; i++) {
-				wizardness.MemorizeSpell(Spell.New(spellStrength) as Spell, false);
+				wizardness.MemorizeSpell(Spell.New(spellStrength), false);
 			}
 			if(meleeStrength > 0) {
 				int idx = 0;
@@ -104,7 +104,7 @@ public class scriptAIController : scriptCharacterController {
 					}
 				}
 				if(idx < Spell.SpellTypes().Length) {
-					Spell meleeAttack = Spell.New(idx, meleeStrength, SpellTarget.Touch, 0, 1) as Spell;
+					Spell meleeAttack = Spell.New(idx, meleeStrength, SpellTarget.Touch, 0, 1);
 					meleeAttack.setExclusiveName("Melee Attack");
 					meleeAttack.setUseTerminology("use", "uses");
 					wizardness.MemorizeSpell(meleeAttack, false);
@@ -115,7 +115,7 @@ public class scriptAIController : scriptCharacterController {
 													specifiedSpellStrength[i],
 													specifiedSpellTargeting[i],
 													specifiedSpellAttrs[i],
-													specifiedSpellDuration[i]) as Spell, false);
+													specifiedSpellDuration[i]), false);
 			}
 			if(UnityEngine.Random.Range(0.0F, 1.0F) <= chanceForDrop) {
 				ItemType itemToDrop;

@@ -65,7 +65,7 @@ public class scriptPlayerController : scriptCharacterController
 
     public override void NewStepReset()
     {
-        cantSpeedUp = closestEnemyDistance <= tooClose? true: false; 
+        cantSpeedUp = closestEnemyDistance <= tooClose; 
         closestEnemyDistance = 2 * tooClose;
     }
 
@@ -92,7 +92,7 @@ public class scriptPlayerController : scriptCharacterController
         Vector2 move = new Vector2();
         bool stand = Input.GetButton("StandStill");
         bool speedUp = Input.GetButton("SpeedUp");
-        if(stepper && (speedUp != false) && (!cantSpeedUp)) stepper.setRoomSpeed(20);
+        if(stepper && speedUp && (!cantSpeedUp)) stepper.setRoomSpeed(20);
         else if(stepper) stepper.ResetRoomSpeed(); 
         if(stepper && ao) {
             if(Mathf.Abs(Input.GetAxis("Horizontal")) >= 0.5f) {

@@ -57,7 +57,7 @@ public class InventoryItem
 
 	public virtual string getName() => (type != ItemType.Spell) ? ItemCatalogue.Items[(int)type].name : spell.getName();
 
-	public virtual int getCost() => (int)((float)ItemCatalogue.Items[(int)type].cost * ((type != ItemType.Spell) ? 1f : 0.5f + Mathf.Log(count) / 2f));
+	public virtual int getCost() => (int)(ItemCatalogue.Items[(int)type].cost * ((type != ItemType.Spell) ? 1f : 0.5f + Mathf.Log(count) / 2f));
 
 	public virtual Transform ToItem(Transform itemPrototype, Vector3 position)
 	{
@@ -94,7 +94,7 @@ public class InventoryItem
 	{
 		SpellEffect[] spellTypes = Spell.SpellTypes();
 		int spellIndex = 0;
-		for (int i = spellTypes.Length - 1; i >= 0; i += -1)
+		for (int i = spellTypes.Length - 1; i >= 0; i--)
 		{
 			if (spellTypes[i].GetType() == typeof(SpellIdentify))
 			{
@@ -112,7 +112,7 @@ public class InventoryItem
 	{
 		SpellEffect[] spellTypes = Spell.SpellTypes();
 		int spellIndex = 0;
-		for (int i = spellTypes.Length - 1; i >= 0; i += -1)
+		for (int i = spellTypes.Length - 1; i >= 0; i--)
 		{
 			if (spellTypes[i].GetType() == typeof(SpellRestoreEnergy))
 			{
@@ -130,7 +130,7 @@ public class InventoryItem
 	{
 		SpellEffect[] spellTypes = Spell.SpellTypes();
 		int spellIndex = 0;
-		for (int i = spellTypes.Length - 1; i >= 0; i += -1)
+		for (int i = spellTypes.Length - 1; i >= 0; i--)
 		{
 			if (spellTypes[i].GetType() == typeof(SpellReturn))
 			{

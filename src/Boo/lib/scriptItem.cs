@@ -48,7 +48,7 @@ public class scriptItem : MonoBehaviour
 		waitForExit = Physics.OverlapSphere(transform.position, 0.25f, 1 << LayerMask.NameToLayer("Player")).Length > 0;
 
 		SpriteRenderer icon = GetComponentInChildren<SpriteRenderer>();
-		if ((bool)icon)
+		if (icon)
 		{
 			icon.sprite = ItemCatalogue.Items[(int)type].sprite;
 		}
@@ -57,7 +57,7 @@ public class scriptItem : MonoBehaviour
 	public virtual void OnTriggerEnter(Collider other)
 	{
 		scriptInventory inventory = other.GetComponent<scriptInventory>();
-		if (waitForExit || other.tag != "Player" || !(bool)inventory)
+		if (waitForExit || other.tag != "Player" || !inventory)
 		{
 			return;
 		}

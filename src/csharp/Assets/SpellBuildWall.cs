@@ -12,7 +12,7 @@ public class SpellBuildWall : SpellEffect
 
 	public static scriptLevelCreate GetLevelCreator()
 	{
-		if ((bool)levelCreator)
+		if (levelCreator)
 		{
 			return levelCreator;
 		}

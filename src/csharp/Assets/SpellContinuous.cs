@@ -11,7 +11,7 @@ public class SpellContinuous : SpellEffect
 	{
 		scriptCharacter character = target.GetComponent<scriptCharacter>();
 		string message = string.Empty;
-		if ((bool)character)
+		if (character)
 		{
 			character.AddCondition(new Condition(Proc, duration, strength, NAME(), Expiry));
 			message = character.getNameProgressive() + " been affected by <color=" + DamageColor() + ">" + NAME() + ".</color>";

@@ -19,7 +19,7 @@ public class SpellDamage : SpellEffect
 	protected virtual int DealDamage(int strength, GameObject target)
 	{
 		scriptCharacter character = target.GetComponent<scriptCharacter>();
-		return !(bool)character ? strength : character.AdjustHealth((int)(DamageFactor() * (float)(-strength) / Mathf.Min(Mathf.Abs(DamageFactor() * (float)(-strength)), 1f)), DamageType());
+		return !character ? strength : character.AdjustHealth((int)(DamageFactor() * -strength / Mathf.Min(Mathf.Abs(DamageFactor() * -strength), 1f)), DamageType());
 	}
 
 	protected virtual float DamageFactor() => 1f;

@@ -8,7 +8,7 @@ public class SpellFatigue : SpellDamage
 	protected override int DealDamage(int strength, UnityEngine.GameObject target)
 	{
 		scriptWizard wizard = target.GetComponent<scriptWizard>();
-		return !(bool)wizard ? strength : wizard.AdjustEnergy((int)(DamageFactor() * (float)(-strength)));
+		return !wizard ? strength : wizard.AdjustEnergy((int)(DamageFactor() * -strength));
 	}
 
 	protected override float DamageFactor() => base.DamageFactor() * 5f;

@@ -11,7 +11,7 @@ public class SpellIdentify : SpellEffect
 	{
 		scriptSpellMenuItem menuItem = target.GetComponent<scriptSpellMenuItem>();
 		string result;
-		if ((bool)menuItem)
+		if (menuItem)
 		{
 			menuItem.IdentifyRandom();
 			cbFunc.Call(new object[0]);

@@ -12,7 +12,7 @@ public class SpellPurify : SpellEffect
 		PlayParticleEffect(target.transform);
 		string suffix = string.Empty;
 		scriptCharacter character = target.GetComponent<scriptCharacter>();
-		if ((bool)character && !character.PurifyConditions(strength))
+		if (character && !character.PurifyConditions(strength))
 		{
 			suffix = ", but not all conditions could be removed";
 		}

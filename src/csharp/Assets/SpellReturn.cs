@@ -11,7 +11,7 @@ public class SpellReturn : SpellEffect
 	{
 		PlayParticleEffect(target.transform, false);
 		scriptPlayerController playerController = target.GetComponent<scriptPlayerController>();
-		if ((bool)playerController)
+		if (playerController)
 		{
 			playerController.UsedReturnSpell();
 		}
@@ -21,7 +21,7 @@ public class SpellReturn : SpellEffect
 		}
 		scriptCharacter character = target.GetComponent<scriptCharacter>();
 		bool isPlayer = false;
-		if ((bool)character)
+		if (character)
 		{
 			isPlayer = character.getName() == "You";
 		}

@@ -12,7 +12,7 @@ public class SpellTeleport : SpellEffect
 		PlayParticleEffect(target.transform, false);
 		PlayParticleEffect(target.transform);
 		scriptActiveObject activeObject = target.GetComponent<scriptActiveObject>();
-		if ((bool)activeObject)
+		if (activeObject)
 		{
 			activeObject.TeleportRandom(strength * 10);
 		}

@@ -215,13 +215,13 @@ public class scriptMenu : MonoBehaviour {
     if(index == -1) {
       itemchosen = new Item();
     }
-    else itemchosen = ItemCatalogue.Items[ (int)((scriptInventory)inventoryOwner).getInventory()[index].type ];
+    else itemchosen = ItemCatalogue.Items[ (int)inventoryOwner.getInventory()[index].type ];
     
     Transform buffer = transform.Find("InventoryMenu/ItemDetails/Buffer");
     buffer.Find("Category/Text").GetComponent<Text>().text = itemchosen.category;
 
     if(itemchosen.category == "Spell") {
-      Spell spell = ((scriptInventory)inventoryOwner).getInventory()[index].spell;
+      Spell spell = inventoryOwner.getInventory()[index].spell;
       buffer.Find("Name/Text").GetComponent<Text>().text = spell.getName();
       buffer.Find("Description/Text").GetComponent<Text>().text = spell.getDescription();
     }
@@ -242,7 +242,7 @@ public class scriptMenu : MonoBehaviour {
     loading = true;
     
     inventoryOwner = wizard;
-    List<InventoryItem> inventory = ((scriptInventory)inventoryOwner).getInventory();
+    List<InventoryItem> inventory = inventoryOwner.getInventory();
     List<Spell> memorizedSpells = inventoryOwner.getMemorizedSpells();
     List<string> libraryList = scriptPlayer.seenSpells;
     
@@ -357,7 +357,7 @@ public class scriptMenu : MonoBehaviour {
   }
   
   public virtual void DropItem(int index) {
-    ((scriptInventory)inventoryOwner).DropItem(index);
+    inventoryOwner.DropItem(index);
     UpdateItems(inventoryOwner);
     TurnToPage( (int)currentPage );
   }
@@ -383,9 +383,9 @@ public class scriptMenu : MonoBehaviour {
         subtext = spellchosen.getEnergyCost() + " Energy";
       }
       else {
-        spellchosen = ((scriptInventory)inventoryOwner).getInventory()[index].spell;
-        subtext = ( ((scriptInventory)inventoryOwner).getInventory()[index].isIdentified ?
-                    (object)((scriptInventory)inventoryOwner).getInventory()[index].count : "?" ) + " charges";
+        spellchosen = inventoryOwner.getInventory()[index].spell;
+        subtext = ( inventoryOwner.getInventory()[index].isIdentified ?
+                    (object)inventoryOwner.getInventory()[index].count : "?" ) + " charges";
       }
       
       buffer.Find("Name/Text").GetComponent<Text>().text = spellchosen.getName();
@@ -440,7 +440,7 @@ public class scriptMenu : MonoBehaviour {
     spell.Identify(); // override all
     
     if(!isFromMemory)
-      ((scriptInventory)inventoryOwner).getInventory()[index].isIdentified = true;
+      inventoryOwner.getInventory()[index].isIdentified = true;
 
     UpdateItems(inventoryOwner);
     TurnToPage( (int)currentPage );
@@ -449,7 +449,7 @@ public class scriptMenu : MonoBehaviour {
   public virtual void SelectSpellAsTarget() {
     DisplayMenu();
     UpdateItems(inventoryOwner);
-    TurnToPage(2);
+    TurnToPage((int)MenuPage.SpellSelect);
     isSelectingSpellAsTarget = true;
   }
 
