@@ -2,7 +2,6 @@ using UnityEngine;
 using System; 
 using System.Collections;
 using System.Collections.Generic;
-using Boo.Lang; //for ICallable
 
 //the script that manages the popup summoned off the pause menu
 [Serializable]

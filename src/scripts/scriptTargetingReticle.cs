@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using UnityScript.Lang;
 
 [Serializable]
 public class scriptTargetingReticle : scriptSpellTargetingCollider

@@ -332,13 +332,12 @@ public class SpellLanguage
 		}
 		while (nextType != WordSegmentTypes.Finish)
 		{
-			var switchValue = nextType;
-			if (switchValue == WordSegmentTypes.StartConsonants)
+			if (nextType == WordSegmentTypes.StartConsonants)
 			{
 				word = word + vowels[UnityEngine.Random.Range(0, vowels.Length)];
 				nextType = WordSegmentTypes.Vowel;
 			}
-			else if (switchValue == WordSegmentTypes.Vowel)
+			else if (nextType == WordSegmentTypes.Vowel)
 			{
 				var preventTripling = false;
 				if (word.Length >= 2)
@@ -360,7 +359,7 @@ public class SpellLanguage
 					nextType = WordSegmentTypes.EndConsonants;
 				}
 			}
-			else if (switchValue == WordSegmentTypes.EndConsonants)
+			else if (nextType == WordSegmentTypes.EndConsonants)
 			{
 				if (UnityEngine.Random.Range(0, 2) == 0)
 				{

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Boo.Lang.Runtime;
-using UnityScript.Lang;
 
 [Serializable]
 public class PathfindingNode
@@ -140,7 +138,7 @@ public class scriptPathfinder : MonoBehaviour
 		for (var i = 0; i < 4; i++)
 		{
 			AddOpenNode(node.x + Mathf.RoundToInt(dir.x), node.y + Mathf.RoundToInt(dir.y), node);
-			dir = new Vector3(-dir.y, dir.x);
+			dir = new Vector2(-dir.y, dir.x);
 		}
 		return false;
 	}
