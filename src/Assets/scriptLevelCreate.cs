@@ -715,19 +715,19 @@ public class scriptLevelCreate : MonoBehaviour {
 		int[] unconnectedRooms = unconnectedRoomsArray();
 		if (unconnectedRooms.Length > 0) {
 			int[] connectedRooms = connectedRoomsArray();
-			float max = 0;
-			int[] maxPair = null;
+			float closestDistance = 0;
+			int[] closestPair = null;
 			int nationNumOfEndRoom = 0;
 			foreach (int a in unconnectedRooms) {
 				foreach (int c in connectedRooms) {
-					if (max == 0 || roomDistances[a][c] < max) {
-						max = roomDistances [a][c];
-						maxPair = new int[2] { a, c };
+					if (closestDistance == 0 || roomDistances[a][c] < closestDistance) {
+						closestDistance = roomDistances [a][c];
+						closestPair = new int[2] { a, c };
 						nationNumOfEndRoom = (int)this.connectedRooms [a];
 					}
 				}
 			}
-			ConnectRooms(rooms[maxPair[0]], rooms[maxPair[1]]);
+			ConnectRooms(rooms[closestPair[0]], rooms[closestPair[1]]);
 			List<int> ourNation = nations[nationNumOfEndRoom];
 			foreach (int roomNum in ourNation) {
 				this.connectedRooms[roomNum] = true;
