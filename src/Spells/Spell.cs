@@ -22,22 +22,6 @@ public class Spell
  private float pointValue;
  private static int numReservedSpellTypes = 4;
  
- private class CallbackAdapter : Boo.Lang.ICallable
- {
-  private readonly Action action;
-  
-  public CallbackAdapter(Action action)
-  {
-   this.action = action;
-  }
-  
-  public object Call(object[] args)
-  {
-   action();
-   return null;
-  }
- }
- 
  public Spell(int effectNum, int stren, SpellTarget targetingNum, int attr, int dur)
  {
   var types = SpellTypes();
@@ -319,9 +303,9 @@ public class Spell
     if(hasAttribute(SpellAttribute.Knockback)) {
      stillCasting++;
      var casterPos = targeting == SpellTarget.Area ? caster.getSpellTargetCenter() : caster.transform.position;
-     KnockbackTarget(casterPos, target, new CallbackAdapter(FinishEffect));
+     KnockbackTarget(casterPos, target, new CallableAction(FinishEffect));
     }
-    var sentence = effect.Affect(strength, target, new CallbackAdapter(FinishEffect), duration);
+    var sentence = effect.Affect(strength, target, new CallableAction(FinishEffect), duration);
     if(!String.IsNullOrEmpty(sentence) && sentence != String.Empty && target.GetComponent<scriptDontLog>() == null)
      sentences.Add(sentence);
    } else
@@ -332,7 +316,7 @@ public class Spell
   if(effect.TargetsEmpty()) { stillCasting += targetPoses.Length;
    foreach(var targetPos in targetPoses) {
     missedCast = false;
-    var sentence = effect.Affect(strength, targetPos, new CallbackAdapter(FinishEffect), duration);
+    var sentence = effect.Affect(strength, targetPos, new CallableAction(FinishEffect), duration);
     if(!String.IsNullOrEmpty(sentence) && sentence != String.Empty)
      sentences.Add(sentence);
    }
